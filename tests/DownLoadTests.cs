@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using DownLoadForm = DownLaod.DownLoad;
+using Xunit;
+
+namespace Suite.Tests
+{
+    public class DownLoadTests : IDisposable
+    {
+        readonly string project = Path.Combine(Path.GetTempPath(), "dl-project-" + Guid.NewGuid().ToString("N"));
+        readonly string pkg = Path.Combine(Application.StartupPath, "VALMEZA_LCD01.pkg");
+
+        // DownLoad starts pkgtool.exe from Application.StartupPath, which in a test run is the test
+        // host's folder: the tool and its inputs are put there for the test and removed after it.
+        static readonly string[] placed = { "pkgtool.exe", "bootloader.sys", "kproc.sys", "VALMEZA_LCD01.pkg" };
+
+        public DownLoadTests()
+        {
+            // pkgtool writes its -o file into the current folder; DownLoad is started from its own.
+            Environment.CurrentDirectory = Application.StartupPath;
+            string built = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+            if (built != Application.StartupPath)
+                File.Copy(Path.Combine(built, "pkgtool.exe"), "pkgtool.exe", true);
+            Directory.CreateDirectory(Path.Combine(project, "sub"));
+            File.WriteAllText(Path.Combine(project, "main.txt"), "project-main");
+            File.WriteAllText(Path.Combine(project, "sub", "page.txt"), "project-page");
+            File.WriteAllText("bootloader.sys", "boot-image");
+            File.WriteAllText("kproc.sys", "kernel-image");
+            if (File.Exists(pkg)) File.Delete(pkg);
+            UiHelper.ForgetEarlierCopies();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(project, true);
+            if (AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') != Application.StartupPath)
+                foreach (string f in placed) File.Delete(f);
+        }
+
+        static string Text(string path) => Encoding.UTF8.GetString(File.ReadAllBytes(path));
+
+        DownLoadForm Start(params string[] args)
+        {
+            var form = new DownLoadForm(args);
+            UiHelper.Call(form, "Form1_Load", form, EventArgs.Empty);
+            return form;
+        }
+
+        [Fact]
+        public void StartBuildsThePackageOfTheProjectFolder()
+        {
+            var form = Start(project);
+            Assert.EndsWith("VALMEZA_LCD01.pkg", UiHelper.Field<TextBox>(form, "tbPkgFile").Text);
+            string content = Text(pkg);
+            Assert.StartsWith("STUBPKG1", content);
+            Assert.Contains("p0:main.txt", content);
+            Assert.Contains("project-main", content);
+            Assert.Contains("p0:sub/page.txt", content);
+            Assert.DoesNotContain("boot-image", content);
+            Assert.Equal(0, File.ReadAllBytes(pkg)[8]);
+        }
+
+        [Fact]
+        public void EachContentChoiceAndTheFormatOptionReachThePackage()
+        {
+            var form = Start(project);
+            UiHelper.Field<CheckBox>(form, "cbFormat").Checked = true;
+            UiHelper.Field<RadioButton>(form, "rbKernel").Checked = true;
+            UiHelper.Call(form, "button2_Click", form, EventArgs.Empty);
+            string content = Text(pkg);
+            Assert.Contains("data0:bootloader.sys", content);
+            Assert.Contains("kernel-image", content);
+            Assert.DoesNotContain("project-main", content);
+            Assert.Equal(1, File.ReadAllBytes(pkg)[8]);
+
+            UiHelper.Field<CheckBox>(form, "cbFormat").Checked = false;
+            UiHelper.Field<RadioButton>(form, "rbProjectAndKernel").Checked = true;
+            UiHelper.Call(form, "button2_Click", form, EventArgs.Empty);
+            content = Text(pkg);
+            Assert.Contains("boot-image", content);
+            Assert.Contains("kernel-image", content);
+            Assert.Contains("project-page", content);
+            Assert.Equal(0, File.ReadAllBytes(pkg)[8]);
+        }
+
+        [Fact]
+        public void AFailingBuildRemovesTheOldPackage()
+        {
+            var form = Start(project);
+            Assert.True(File.Exists(pkg));
+            File.Delete("kproc.sys");
+            UiHelper.Field<RadioButton>(form, "rbKernel").Checked = true;
+            var shown = UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button2_Click", form, EventArgs.Empty));
+            Assert.Single(shown);
+            Assert.False(File.Exists(pkg));
+        }
+
+        [Fact]
+        public void AMissingProjectFolderGivesAWarningAndNoPackage()
+        {
+            DownLoadForm form = null;
+            var shown = UiHelper.AnswerDialogs(() => form = Start(project + "-missing"));
+            Assert.Contains("工程文件不存在", Assert.Single(shown));
+            Assert.Equal("", UiHelper.Field<TextBox>(form, "tbPkgFile").Text);
+            Assert.False(File.Exists(pkg));
+        }
+    }
+}
