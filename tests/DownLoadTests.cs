@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Threading;
 using System.Text;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using DownLoadForm = DownLaod.DownLoad;
 using Xunit;
 
@@ -105,6 +110,76 @@ namespace Suite.Tests
             Assert.Contains("工程文件不存在", Assert.Single(shown));
             Assert.Equal("", UiHelper.Field<TextBox>(form, "tbPkgFile").Text);
             Assert.False(File.Exists(pkg));
+        }
+    
+        /// <summary>Starts a download to the panel on port, as 刷新, picking the port and 下载 do.</summary>
+        DownLoadForm StartDownload(string port)
+        {
+            var form = Start(project);
+            UiHelper.Call(form, "btnComBrush_Click", form, EventArgs.Empty);
+            var ports = UiHelper.Field<ComboBox>(form, "cbComport");
+            Assert.Contains(port, ports.Items.Cast<string>());
+            ports.SelectedItem = port;
+            UiHelper.Call(form, "upgradeButton_Click", form, EventArgs.Empty);
+            return form;
+        }
+
+        /// <summary>Ticks timer1 until the sequence is back to idle, answering any message box.</summary>
+        static List<string> TickUntilIdle(DownLoadForm form, int maxTicks = 20)
+        {
+            var shown = new List<string>();
+            for (int i = 0; i < maxTicks && UiHelper.Field<object>(form, "mComType").ToString() != "None"; i++)
+            {
+                shown.AddRange(UiHelper.AnswerDialogs(() => UiHelper.Call(form, "timer1_Tick", form, EventArgs.Empty)));
+                Thread.Sleep(150);
+            }
+            return shown;
+        }
+
+        static void AssertIdle(DownLoadForm form)
+        {
+            Assert.Equal("None", UiHelper.Field<object>(form, "mComType").ToString());
+            Assert.False(UiHelper.Field<SerialPort>(form, "comPort").IsOpen);
+            Assert.False(UiHelper.Field<Timer>(form, "timer1").Enabled);
+            Assert.True(UiHelper.Field<Button>(form, "upgradeButton").Enabled);
+            Assert.Equal(0, UiHelper.Field<ProgressBar>(form, "upgradeProgressBar").Value);
+        }
+
+        [Fact]
+        public void DownloadSendsThePackageToThePanel()
+        {
+            using (var panel = new Panel(71))
+            {
+                var form = StartDownload(panel.Port);
+                Assert.True(UiHelper.Field<SerialPort>(form, "comPort").IsOpen);
+                Assert.Empty(TickUntilIdle(form));
+                Assert.Equal("Reboot", UiHelper.Field<Label>(form, "UpLabel").Text);
+                AssertIdle(form);
+                Assert.Equal(File.ReadAllBytes(pkg), File.ReadAllBytes(panel.Received));
+            }
+        }
+
+        [Fact]
+        public void AnErrorReplyEndsInIdle()
+        {
+            using (var panel = new Panel(72, "--capacity 16"))
+            {
+                var form = StartDownload(panel.Port);
+                Assert.StartsWith("ERROR package too large", Assert.Single(TickUntilIdle(form)));
+                AssertIdle(form);
+                Assert.False(File.Exists(panel.Received));
+            }
+        }
+
+        [Fact]
+        public void NoReplyTimesOutToIdle()
+        {
+            using (var panel = new Panel(73, "--silent"))
+            {
+                var form = StartDownload(panel.Port);
+                Assert.Equal("Error Upload Time Out!", Assert.Single(TickUntilIdle(form)));
+                AssertIdle(form);
+            }
         }
     }
 }

@@ -438,8 +438,8 @@ namespace DownLaod
                         count++;
                         if (count < 10)
                         {
-                            ReadAck(ComType.Write_Data, 10, "Error Upgrade Time Out");
                             upgradeProgressBar.Value = count;
+                            ReadAck(ComType.Write_Data, 10, "Error Upgrade Time Out");
                         }
                         else
                         {
@@ -470,8 +470,8 @@ namespace DownLaod
                         count++;
                         if (count < 10)
                         {
-                            ReadAck(ComType.Write_Upgrade, 10, "Error Upgrade Time Out");
                             upgradeProgressBar.Value = count+80;
+                            ReadAck(ComType.Write_Upgrade, 10, "Error Upgrade Time Out");
                         }
                         else
                         {
@@ -492,10 +492,11 @@ namespace DownLaod
                         count++;
                         if (count < 300)         //等待升级,测试升级需要30s
                         {
-                            ReadAck(ComType.Write_Reboot, 300, "Error Update Time Out");
                             // Waits up to 299 ticks, about five minutes. count/60 + 95 shows 95 to
-                            // 99; tick 120 gives 97.
+                            // 99; tick 120 gives 97. Set before ReadAck, so a failed reply leaves
+                            // the bar at 0.
                             upgradeProgressBar.Value = count/60+95;
+                            ReadAck(ComType.Write_Reboot, 300, "Error Update Time Out");
                         }
                         else
                         {
