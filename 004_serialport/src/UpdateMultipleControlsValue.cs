@@ -11,7 +11,7 @@ namespace serialport
         private ComboBox ControlTypeComboBox;
         private DataGridView updateDataGridView;
         private CheckBox UnicodeCheckBox;
-        private Button SendButton;
+        private System.Windows.Forms.Button SendButton;
         private TextBox InstructionTextBox;
         private NumericUpDown ScreenNumUpDown;
         private Label label7;
