@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -57,6 +58,28 @@ namespace Suite.Tests
         {
             GC.Collect();
             GC.WaitForPendingFinalizers();
+        }
+
+        /// <summary>
+        /// Copies a file of the test's output folder to the same place under
+        /// Application.StartupPath, where the code looks for it; in a test run that is the test
+        /// host's folder. Dispose removes the copy.
+        /// </summary>
+        public static IDisposable BesideHost(string relativePath)
+        {
+            string from = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath);
+            string to = Path.Combine(Application.StartupPath, relativePath);
+            if (Path.GetFullPath(from) == Path.GetFullPath(to)) return new Removal(null);
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(from, to, true);
+            return new Removal(to);
+        }
+
+        sealed class Removal : IDisposable
+        {
+            readonly string path;
+            public Removal(string path) { this.path = path; }
+            public void Dispose() { if (path != null) File.Delete(path); }
         }
 
         public static void Pump(int ms)

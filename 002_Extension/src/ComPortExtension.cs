@@ -263,11 +263,11 @@ namespace Extension
 
         /// <summary>
         /// Other ports may not use the same port name as this one; the comparison against this
-        /// port's own info always passes.
+        /// port's own info, or a CAN port, always passes.
         /// </summary>
         public bool PortValid(ref SerialPortInfo spi, string portName)
         {
-            if (this.serInfo == spi)
+            if (this.serInfo == spi || this.serInfo == null)
             {
                 return true;
             }
@@ -392,7 +392,12 @@ namespace Extension
         // 写入文件
         public void WriteToIni(string category, string path, int id, string portIniStr, bool endFlag)
         {
-            // Throws for CAN ports, since serInfo is null for them.
+            // A CAN port writes its CAN settings; the protocol text and end flag are serial only.
+            if (this.PortType == SerialPortType.CAN)
+            {
+                this.canInfo.WriteToIni(category, path, id);
+                return;
+            }
             this.serInfo.WriteToIni(category, path, id, portIniStr, endFlag);
         }
 

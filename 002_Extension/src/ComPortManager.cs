@@ -206,7 +206,8 @@ namespace Extension {
                     newPorts = (ports.Count == 0) ? null : ports;
                 } else {
                     //两个列表的差集，用HashSet类效率较高
-                    HashSet<ushort> difference = oldPorts.Count > ports.Count ? oldPorts : ports;
+                    HashSet<ushort> difference = new HashSet<ushort>(oldPorts);
+                    difference.UnionWith(ports);
                     foreach (ushort id in difference) {
                         if (oldPorts.Contains(id)) {
                             if (!ports.Contains(id)) {
@@ -330,7 +331,7 @@ namespace Extension {
         /// <summary>
         /// Keys are positions in portLib, so unchecked and CAN ports leave gaps. With RS232 checked
         /// at 0, CAN at 1 and RS485 checked at 2, entries 0 and 2 are written, and only 2 gets the
-        /// last flag.
+        /// last flag; the checked CAN port writes its own CAN1 entry.
         /// </summary>
         public void WriteToIni(string category, string path, Dictionary<ushort, string> portIniStrs) {
             int i = 0;
@@ -342,6 +343,8 @@ namespace Extension {
                     // Only Modbus ports that have an entry receive their ini string. All others
                     // get "".
                     miniStrs.Add(i, portIniStrs.ContainsKey(pm.PortID) && pm.IsMbPort() ? portIniStrs[pm.PortID] : "");
+                } else if (pm.Checked) {
+                    pm.WriteToIni(category, path, i, "", false);
                 }
                 i++;
             }
@@ -516,8 +519,7 @@ namespace Extension {
         }
 
         /// <summary>
-        /// PortID is used as an index into portLib, so IDs must lie in 0..Count-1. An empty portLib
-        /// throws on portIdList[-1].
+        /// Labels in portLib order, joined by '_'. An empty portLib throws on portIdList[-1].
         /// </summary>
         public static string GetPortsLabel() {
             var stringBuilder = new StringBuilder(60);
@@ -528,10 +530,10 @@ namespace Extension {
             int num2 = portIdList.Count - 1;
             for (int j = 0; j < num2; j++) {
                 ushort num3 = portIdList[j];
-                stringBuilder.Append(portLib[num3].PortLabel).Append("_");
+                stringBuilder.Append(portLib[j].PortLabel).Append("_");
             }
             ushort num5 = portIdList[num2];
-            stringBuilder.Append(portLib[num5].PortLabel);
+            stringBuilder.Append(portLib[num2].PortLabel);
             return stringBuilder.ToString();
         }
 
