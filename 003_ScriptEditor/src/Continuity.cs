@@ -264,9 +264,9 @@ namespace ScriptEditor
                     if (endIndex > 0) endIndex += startAddr - 1;
 
                     start = i;
-                    // Continuity is checked with 2 bytes per address for Int and 4 for other
+                    // Continuity is checked with 2 bytes per address for Short and 4 for other
                     // formats.
-                    endAddr = GetVarAddrContinuity2(ref list, ref i, list[i].Format == FormatType.Int ? 2 : 4);
+                    endAddr = GetVarAddrContinuity2(ref list, ref i, list[i].Format == FormatType.Short ? 2 : 4);
 
                     if(endAddr > 0) {  //end != 0
                         start = i > start ? i - 1 : i;

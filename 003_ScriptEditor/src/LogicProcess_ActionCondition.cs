@@ -97,9 +97,8 @@ namespace ScriptEditor
                 case ConditionType.Changed:
                     {
 
-                        // The excepted name is not in conProps, so for Changed both condition
-                        // properties are hidden.
-                        PropertyHelper.SetPropertiesBrowsable_except(this,conProps, "ConditionVariable", false);
+                        // Changed compares with the previous value: only the variable shows.
+                        PropertyHelper.SetPropertiesBrowsable_except(this,conProps, "ConditionVarInfo", false);
                     }
                     break;
                 case ConditionType.Equal:

@@ -114,7 +114,7 @@ namespace ScriptEditor
                     PropertyHelper.SetPropertiesBrowsable_except(this, allProps, "ActionValue", false);
                     break;
                 case ConditionalExecutionActionType.SetVolume:
-                    PropertyHelper.SetPropertiesBrowsable_except(this, allProps, "ActionVariable", false);
+                    PropertyHelper.SetPropertiesBrowsable_except(this, allProps, "ActionVarInfo", false);
                     break;
                 case ConditionalExecutionActionType.OnOffBuzzer:
                     PropertyHelper.SetPropertiesBrowsable_except(this, allProps, "ActionCycle", false);

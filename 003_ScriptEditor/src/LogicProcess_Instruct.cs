@@ -41,7 +41,7 @@ namespace ScriptEditor
         /// <summary>
         /// Condition-compare fields; which of the parameter pair shows depends on ParameterType.
         /// </summary>
-        readonly List<string> jumpVarProperties = new List<string> { "ConditionVariable", "ConditionParameterVarInfo", "ConditionParameterValue" };
+        readonly List<string> jumpVarProperties = new List<string> { "ConditionVarInfo", "ConditionParameterVarInfo", "ConditionParameterValue" };
 
         public LogicProcess_Instruct(ref LogicProcessDataStruct data)
         {

@@ -99,7 +99,7 @@ namespace ScriptEditor
                     PropertyHelper.SetPropertiesBrowsable(this, conditionProperties, false);
                     break;
                 case ConditionType.Changed:
-                    PropertyHelper.SetPropertiesBrowsable_except(this, conditionProperties, "ConditionVariable", false);
+                    PropertyHelper.SetPropertiesBrowsable_except(this, conditionProperties, "ConditionVarInfo", false);
                     break;
                 case ConditionType.Equal:
                 case ConditionType.NotEqual:

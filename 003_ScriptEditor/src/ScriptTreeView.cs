@@ -11,8 +11,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using Extension;
-using ScriptEditor.ResetController;
-using ScriptEditor.ScreenHostTypeStuct;
 using Thread = System.Threading.Thread;
 
 #endregion
@@ -1177,9 +1175,9 @@ namespace ScriptEditor
 
                     if (vpn.TryRemoveVarNode(ref vn))
                     {
-                        // Port 0 means the target is the local node. The variable type follows: M
-                        // for local, LU for a port.
-                        widget.varBase.VariableType = port_2==0?VariableNodeType.M:VariableNodeType.LU ;
+                        // Port 0 means the target is the local node. The variable type follows:
+                        // MemoryVariable for local, HoldingRegister for a port.
+                        widget.varBase.VariableType = port_2==0?VariableNodeType.MemoryVariable:VariableNodeType.HoldingRegister ;
                         widget.UpdateProperty();
                         vn.Text = vn.varBase.GetNodeText();
 
