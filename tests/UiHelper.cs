@@ -30,8 +30,11 @@ namespace Suite.Tests
             throw new MissingFieldException(name);
         }
 
-        /// <summary>Runs action; every modal window it opens is recorded by its text and closed.</summary>
-        public static List<string> AnswerDialogs(Action action)
+        /// <summary>
+        /// Runs action; every modal window it opens is recorded by its text and closed, with the
+        /// given answer when there is one.
+        /// </summary>
+        public static List<string> AnswerDialogs(Action action, DialogResult answer = DialogResult.None)
         {
             var seen = new List<string>();
             var before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
@@ -44,7 +47,8 @@ namespace Suite.Tests
                         // Mono's message box keeps its message in a private field.
                         var message = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                         seen.Add(message != null ? (string)message.GetValue(f) : f.Text);
-                        f.Close();
+                        if (answer != DialogResult.None) f.DialogResult = answer;
+                        else f.Close();
                     }
             };
             timer.Start();

@@ -191,6 +191,7 @@ namespace ScriptEditor
             // splitContainer
             // 
             this.splitContainer.Dock = DockStyle.Fill;
+            this.splitContainer.Size = new Size(900, 615);
             this.splitContainer.Panel1.Controls.Add(scriptTree);
             this.splitContainer.Panel2.Controls.Add(propertyGrid);
             this.splitContainer.SplitterDistance = 460;
