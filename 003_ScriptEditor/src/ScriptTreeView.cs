@@ -414,8 +414,17 @@ namespace ScriptEditor
         }
 
       
+        /// <summary>
+        /// Adds a key-code variable to the selected slave, or to the slave of the selected
+        /// variable or sub-variable.
+        /// </summary>
         public void AddKeyCode()
         {
+            TreeNode node = SelectedNode;
+            while (node != null && !(node is SlaveNode))
+                node = node.Parent;
+            if (node is SlaveNode sn)
+                CreateKeyCodeNode(sn.SlaveID);
         }
         #endregion
 
@@ -1629,13 +1638,47 @@ namespace ScriptEditor
             return false;
         }
 
+        /// <summary>
+        /// A 32-bit key-code variable at addressIn in the selected slave, with one 1-bit
+        /// sub-variable per key. Returns null when slaveAddr is not the selected slave or the
+        /// address is taken there.
+        /// </summary>
         public CustomTreeNode CreateKeyCodeNode(ushort slaveAddr, int addressIn = 140)
         {
+            TreeNode node = SelectedNode;
+            while (node != null && !(node is SlaveNode))
+                node = node.Parent;
+            if (node is SlaveNode sn && sn.SlaveID == slaveAddr && sn.Parent is PortNode pn && !sn.AddressInvalid((ushort)addressIn))
+            {
+                VariableData vd = new VariableData(sn.GetNewName(), (ushort)addressIn, slaveAddr) { Format = FormatType.Long, ByteCount = 32 };
+                VariableNode vn = new VariableNode(ref vd);
+                sn.AddNode(ref vn);
+                nodeHost.AddVarToDic(pn.PortID, slaveAddr, ref vd);
+                CustomTreeNode root = vn;
+                CreateKeyCodeSubNodes(ref root);
+                SelectedNode = vn;
+                return vn;
+            }
             return null;
         }
+
+        /// <summary>
+        /// The 32 key sub-variables, named by the variable's name service.
+        /// </summary>
         private void CreateKeyCodeSubNodes(ref CustomTreeNode root)
         {
-            
+            if (root is VariableNode vn && vn.Parent is SlaveNode sn && sn.Parent is PortNode pn)
+            {
+                string parentName = vn.VarName;
+                foreach (string subName in vn.subNameService.CreateKeyCodeSubNodeNames(ref parentName))
+                {
+                    SubVariableData svd = new SubVariableData(subName, vn.GetNewSubVarID());
+                    SubVariableNode svn = new SubVariableNode(ref svd) { ID = svd.ID };
+                    vn.TryAddSubNode(ref svn);
+                    nodeHost.AddSubVarToDic(pn.PortID, sn.SlaveID, vn.VarName, ref svd);
+                }
+                vn.Expand();
+            }
         }
         #endregion
 
