@@ -10,17 +10,20 @@ using Xunit;
 
 namespace Suite.Tests
 {
-    public class ScriptEditorTests : IDisposable
+    /// <summary>
+    /// A ModbusEditor as the designer opens it: port.sys beside the host, ports 2 (RS232) and 3
+    /// (RS485) ticked with the Modbus protocol, and the window shown.
+    /// </summary>
+    public abstract class EditorTest : IDisposable
     {
-        // Ports 2 (RS232) and 3 (RS485) ticked with the Modbus protocol.
         public const string PortSettings = "0,,115200,1_1,,115200,0_1,,115200,0_0,,115200,1_0,0,0,0,1000,0,0,4294967295,1";
         readonly IDisposable portSys = UiHelper.BesideHost("Resources/SystemFiles/port.sys");
-        readonly string dir = Path.Combine(Path.GetTempPath(), "se-" + Guid.NewGuid().ToString("N"));
-        ModbusEditor editor;
+        protected readonly string dir = Path.Combine(Path.GetTempPath(), "se-" + Guid.NewGuid().ToString("N"));
+        protected ModbusEditor editor;
 
-        static ScriptTreeView Tree => ModbusEditor.scriptTree;
+        protected static ScriptTreeView Tree => ModbusEditor.scriptTree;
 
-        public ScriptEditorTests()
+        protected EditorTest()
         {
             Directory.CreateDirectory(dir);
             using (var ports = new ComPortManager())
@@ -36,7 +39,7 @@ namespace Suite.Tests
         }
 
         /// <summary>A fresh editor, with the project loaded first when a file is given.</summary>
-        public static ModbusEditor Open(string project)
+        protected static ModbusEditor Open(string project)
         {
             var e = new ModbusEditor();
             if (project != null) Assert.True(ModbusEditor.scriptTree.LoadXmlFile(project));
@@ -45,10 +48,10 @@ namespace Suite.Tests
             return e;
         }
 
-        public static PortNode Port(ushort id) => Tree.varTopNode.portNodes.Single(p => p.PortID == id);
+        protected static PortNode Port(ushort id) => Tree.varTopNode.portNodes.Single(p => p.PortID == id);
 
         /// <summary>Selects node and runs a tree command on it, as the context menu does.</summary>
-        public static TreeNode Do(TreeNode node, Action command)
+        protected static TreeNode Do(TreeNode node, Action command)
         {
             Tree.SelectedNode = node;
             command();
@@ -56,13 +59,13 @@ namespace Suite.Tests
         }
 
         /// <summary>Sets a property of the object in the property grid, as the grid does.</summary>
-        public static void Set(string property, object value)
+        protected static void Set(string property, object value)
         {
             object widget = ModbusEditor.propertyGrid.SelectedObject;
             TypeDescriptor.GetProperties(widget)[property].SetValue(widget, value);
         }
 
-        public static string Dump(TreeNodeCollection nodes, string indent = "")
+        protected static string Dump(TreeNodeCollection nodes, string indent = "")
         {
             var sb = new StringBuilder();
             foreach (TreeNode n in nodes)
@@ -71,7 +74,7 @@ namespace Suite.Tests
         }
 
         /// <summary>A local variable, a port variable with a sub-variable, and a SetVariable step.</summary>
-        public static void BuildProject()
+        protected static void BuildProject()
         {
             Do(Tree.varTopNode.localNode, () => Tree.AddNode());
             var v = (VariableNode)Do(Port(2).Nodes[0], () => Tree.AddNode());
@@ -81,7 +84,10 @@ namespace Suite.Tests
             Do(Tree.lpTopNode, () => Tree.AddNode());
             Set("UsageType", FunctionType.SetVariable);
         }
+    }
 
+    public class ScriptEditorTests : EditorTest
+    {
         [Fact]
         public void NodeCommandsAndTheGridBuildTheProject()
         {
@@ -147,7 +153,7 @@ namespace Suite.Tests
         public void ClearAllEmptiesTheTreeAfterConfirmation()
         {
             BuildProject();
-            var shown = UiHelper.AnswerDialogs(() => UiHelper.Call(editor, "ClearAll_Click", editor, EventArgs.Empty), DialogResult.Yes);
+            var shown = UiHelper.AnswerDialogs(() => UiHelper.Call(editor, "ClearAll_Click", editor, EventArgs.Empty), f => f.DialogResult = DialogResult.Yes);
             Assert.Single(shown);
             Assert.Empty(Tree.lpTopNode.Nodes);
             Assert.Empty(Tree.varTopNode.localNode.Nodes);

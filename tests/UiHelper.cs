@@ -31,10 +31,10 @@ namespace Suite.Tests
         }
 
         /// <summary>
-        /// Runs action; every modal window it opens is recorded by its text and closed, with the
-        /// given answer when there is one.
+        /// Runs action; every modal window it opens is recorded by its text and then answered, or
+        /// closed when no answer is given.
         /// </summary>
-        public static List<string> AnswerDialogs(Action action, DialogResult answer = DialogResult.None)
+        public static List<string> AnswerDialogs(Action action, Action<Form> answer = null)
         {
             var seen = new List<string>();
             var before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
@@ -47,7 +47,7 @@ namespace Suite.Tests
                         // Mono's message box keeps its message in a private field.
                         var message = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                         seen.Add(message != null ? (string)message.GetValue(f) : f.Text);
-                        if (answer != DialogResult.None) f.DialogResult = answer;
+                        if (answer != null) answer(f);
                         else f.Close();
                     }
             };

@@ -158,6 +158,7 @@ namespace ScriptEditor
         public SubVariableNode(ref SubVariableData svds): base(ref svds)
         {
             subVarBase = svds;
+            ID = svds.ID;
         }
         public SubVariableNode() : base()
         {
@@ -171,13 +172,13 @@ namespace ScriptEditor
         public bool CopyNode(ref SubVariableNode curNode, out SubVariableData svds, out SubVariableNode newNode)
         {
             // A copy is made only when the node sits under a VariableNode and carries a
-            // VariableWidget. Otherwise both outputs are null and the result is false.
-            if(curNode.Parent is VariableNode vnode && curNode.Tag is VariableWidget v)
+            // SubVariableWidget. Otherwise both outputs are null and the result is false.
+            if(curNode.Parent is VariableNode vnode && curNode.Tag is SubVariableWidget v)
             {
                 svds = new SubVariableData();
                 // The new data starts as a property copy of the widget's data, then BindReset runs
                 // on the copy.
-                svds.CopyFrom(v.varBase);
+                svds.CopyFrom(v.subVarBase);
                 svds.BindReset();
                 // The parent supplies a fresh sub-variable name and ID, so the copy does not clash
                 // with its siblings.

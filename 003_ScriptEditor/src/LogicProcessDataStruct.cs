@@ -793,38 +793,38 @@ namespace ScriptEditor
                     }
                     break;
                 case FunctionType.AssembleInstruction:
+                    // Mode, parameter type and the constant parameter value, 4 bytes each; the
+                    // value takes the target variable's format when the target is resolved.
                     bw.Write(MMode);
                     bw.Write((int)MParameterType);
                     if (bindVarInfo >= 0)
                     {
                         if (bindSubVar_target)
-                            bw.Write((int)MParameterType);
+                            bw.Write((int)CondVal);
                         else
                         {
                             NodeHost.GetBindVarValueFormat(TargetVarInfo, out FormatType bindType, out bool signed);
                             switch (bindType)
                             {
                                 case FormatType.Short:
-                                    if (signed) bw.Write((Int16)MParameterType); else bw.Write((UInt16)MParameterType);
+                                    if (signed) bw.Write((Int16)CondVal); else bw.Write((UInt16)CondVal);
                                     bw.Write((UInt16)0);
                                     break;
                                 case FormatType.Long:
-                                    if (signed) bw.Write((Int32)MParameterType); else bw.Write((UInt32)MParameterType);
+                                    if (signed) bw.Write((Int32)CondVal); else bw.Write((UInt32)CondVal);
                                     break;
                                 case FormatType.Float:
-                                    bw.Write((float)MParameterType);
+                                    bw.Write((float)CondVal);
                                     break;
                                 case FormatType.String:
-                                    bw.Write((int)MParameterType);
+                                    bw.Write((int)CondVal);
                                     break;
                             }
                         }
-                        bw.Write(0);
-                        bw.Write(0);
                     }
                     else
                     {
-                        bw.Write(CondVal);
+                        bw.Write((Int32)CondVal);
                     }
                     break;
                 case FunctionType.RecordEvent:

@@ -2354,33 +2354,41 @@ namespace ScriptEditor
             }
         }
 
+        /// <summary>
+        /// Moves a variable between slaves, renaming its key; port 0 is the local group, kept in
+        /// local_data_dic.
+        /// </summary>
         public void SwitchVar(ushort sourcePort, ushort sourceSlave, string oldVarName, ushort targetPort,
             ushort targetSlave, string newVarName)
         {
-            if (var_data_dic.ContainsKey(sourcePort))
+            var src_s_dic = sourcePort == 0 ? local_data_dic : null;
+            if (sourcePort != 0 && var_data_dic.ContainsKey(sourcePort))
             {
                 if (var_data_dic[sourcePort].ContainsKey(sourceSlave))
                 {
-                    var src_s_dic = var_data_dic[sourcePort][sourceSlave];
-                    if (src_s_dic.ContainsKey(oldVarName))
-                    {
-                        if (!var_data_dic.ContainsKey(targetPort))
-                            var_data_dic.Add(targetPort,
-                                new Dictionary<ushort, Dictionary<string, VariableData>>());
-                        if (!var_data_dic[targetPort].ContainsKey(targetSlave))
-                            var_data_dic[targetPort].Add(targetSlave,
-                                new Dictionary<string, VariableData>());
+                    src_s_dic = var_data_dic[sourcePort][sourceSlave];
+                }
+            }
+            if (src_s_dic != null && src_s_dic.ContainsKey(oldVarName))
+            {
+                if (targetPort != 0)
+                {
+                    if (!var_data_dic.ContainsKey(targetPort))
+                        var_data_dic.Add(targetPort,
+                            new Dictionary<ushort, Dictionary<string, VariableData>>());
+                    if (!var_data_dic[targetPort].ContainsKey(targetSlave))
+                        var_data_dic[targetPort].Add(targetSlave,
+                            new Dictionary<string, VariableData>());
+                }
 
-                        var des_s_dic = var_data_dic[targetPort][targetSlave];
-                        if (!des_s_dic.ContainsKey(newVarName))
-                        {
-                            VariableData vds = src_s_dic[oldVarName];
-                            src_s_dic.Remove(oldVarName);
-                            des_s_dic.Add(newVarName, vds);
+                var des_s_dic = targetPort == 0 ? local_data_dic : var_data_dic[targetPort][targetSlave];
+                if (!des_s_dic.ContainsKey(newVarName))
+                {
+                    VariableData vds = src_s_dic[oldVarName];
+                    src_s_dic.Remove(oldVarName);
+                    des_s_dic.Add(newVarName, vds);
 
-                            if (vds.SlaveAddress != targetSlave) vds.SlaveAddress = targetSlave;
-                        }
-                    }
+                    if (targetPort != 0 && vds.SlaveAddress != targetSlave) vds.SlaveAddress = targetSlave;
                 }
             }
         }

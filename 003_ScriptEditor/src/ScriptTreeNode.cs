@@ -126,8 +126,8 @@ namespace ScriptEditor
             subIdService.PopGivenID((ushort)subNode.ID);
             subNameService.AddName(subNode.VarName);
             subvarNodes.Add(subNode.VarName, subNode);
-            // Adds to the tree only when a node with this key is already present under Nodes.
-            if (Nodes.ContainsKey(subNode.VarName))
+            // A node read from a file is already under Nodes; a pasted one is added.
+            if (!Nodes.Contains(subNode))
                 Nodes.Add(subNode);
 
             return true;
@@ -533,15 +533,16 @@ namespace ScriptEditor
 
 
         /// <summary>
-        /// Rebuilds Nodes from portNodes alone, so the local node is no longer in the tree after a
-        /// sort.
+        /// Rebuilds Nodes: the local node first, then the shown ports in PortID order; hidden
+        /// ports stay hidden.
         /// </summary>
         private void Sorting()
         {
-
+            List<PortNode> shown = portNodes.FindAll(p => p.Parent != null);
             portNodes.Sort(TreeNodeCompare);
             Nodes.Clear();
-            Nodes.AddRange(portNodes.ToArray());
+            Nodes.Add(localNode);
+            Nodes.AddRange(portNodes.FindAll(shown.Contains).ToArray());
 
         }
 

@@ -367,7 +367,7 @@ namespace ScriptEditor
                             if (varNodeBelongToSub.Parent is LocalNode) nodeHost.RemoveLocalSubVar(varNodeBelongToSub.VarName, subVarNode.VarName);
                             else nodeHost.DeleteSubVarFormDic((varNodeBelongToSub.Parent.Parent as PortNode).PortID, (varNodeBelongToSub.Parent as SlaveNode).SlaveID, varNodeBelongToSub.VarName, ref subVarNode);
                             if (node.Tag is SubVariableWidget subVarWidget) subVarWidget.Dispose();
-                            subVarNode.Nodes.Remove(node);
+                            varNodeBelongToSub.RemoveSubNode(ref subVarNode);
                             node.Remove();                           
                         }
                         break;
@@ -1243,6 +1243,7 @@ namespace ScriptEditor
 
                     if (varParentNode.TryRemoveVarNode(ref n))
                     {                        
+                        string oldName = n.VarName;
                         // The name and address are renamed when they clash in the target parent,
                         // before the add, so TryAddVarNode does not reject the variable.
                         CheckVarNameAndAddress(ref varParentNodeTemp, ref n, ref widget.varBase);
@@ -1250,9 +1251,8 @@ namespace ScriptEditor
                         widget.UpdateProperty();
                         n.Text = widget.varBase.GetNodeText();
                         varParentNodeTemp.TryAddVarNode(ref n, targetIndex);
-                        // The old key is read from n.VarName and the new key from varBase, because
-                        // CheckVarNameAndAddress may have renamed the data.
-                        nodeHost.SwitchVar(port_1, slave_1,n.VarName, port_2, slave_2, widget.varBase.VariableName);
+                        // The old key was read before CheckVarNameAndAddress could rename the data.
+                        nodeHost.SwitchVar(port_1, slave_1, oldName, port_2, slave_2, widget.varBase.VariableName);
                     }
                     else
                     {
@@ -1604,7 +1604,7 @@ namespace ScriptEditor
                             if (vn.Nodes[j] is SubVariableNode svn)
                             {
                                 var subvarData = new SubVariableData();
-                                subvarData.CopyFrom(svn);
+                                subvarData.CopyFrom(svn.subVarBase);
                                 varNode.Nodes.Add(new SubVariableNode(ref subvarData));
                             }
                         }

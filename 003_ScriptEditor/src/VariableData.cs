@@ -414,8 +414,8 @@ namespace ScriptEditor
         }
 
         /// <summary>
-        /// Moves the source entry to the target's position. Inserting before removing when source
-        /// is earlier keeps the lower index valid, so the source lands just before the old target.
+        /// Moves the source entry next to the target, as the tree moves its node: after the target
+        /// when the source was earlier, before it when the source was later.
         /// </summary>
         public void SwitchSubVarPos(string sourceSubVarName, string targetSubVarName)
         {
@@ -441,7 +441,7 @@ namespace ScriptEditor
             {
                 if (sourceIndex < targetIndex)
                 {
-                    subVarNames.Insert(targetIndex, sourceSubVarName);
+                    subVarNames.Insert(targetIndex + 1, sourceSubVarName);
                     subVarNames.RemoveAt(sourceIndex);
                 }
                 else
