@@ -60,7 +60,8 @@ namespace Suite.Tests
             Assert.Equal(32, key.Nodes.Count);
             Assert.Equal(32, Tree.nodeHost.var_data_dic[3][1][key.VarName].GetSubItemCount());
             // The address is taken now: a second key code in the slave is refused.
-            Assert.Null(Do(slave, () => { }) is SlaveNode ? Tree.CreateKeyCodeNode(1) : key);
+            Tree.SelectedNode = slave;
+            Assert.Null(Tree.CreateKeyCodeNode(1));
         }
 
         [Fact]
@@ -137,7 +138,6 @@ namespace Suite.Tests
             var slave2 = (SlaveNode)Port(2).Nodes[1];
             AddVariable(slave2, "Speed");
             var v = AddVariable(slave1, "Speed");
-            VarParentlNode target = slave2;
             Tree.SelectedNode = v;
             var onto = (VariableNode)slave2.Nodes[0];
             Tree.OnVarNodeDrag(ref onto, Drag(v));
@@ -147,7 +147,7 @@ namespace Suite.Tests
             Assert.NotEqual("Speed", v.VarName);
             Assert.Equal(new[] { "Speed", v.VarName }.OrderBy(n => n), Tree.nodeHost.var_data_dic[2][2].Keys.OrderBy(n => n));
 
-            target = Tree.varTopNode.localNode;
+            VarParentlNode target = Tree.varTopNode.localNode;
             Tree.OnVarNodeDrag(ref target, Drag(v));
             Assert.Same(Tree.varTopNode.localNode, v.Parent);
             Assert.Equal(VariableNodeType.MemoryVariable, v.varBase.VariableType);
