@@ -37,7 +37,7 @@ namespace Suite.Tests
         static void Click(FormsButton button)
         {
             button.PerformClick();
-            UiHelper.Pump(300);
+            UiHelper.Pump(400);
         }
 
         void Open(params int[] path)
