@@ -519,7 +519,7 @@ namespace Extension {
         }
 
         /// <summary>
-        /// Labels in portLib order, joined by '_'. An empty portLib throws on portIdList[-1].
+        /// Labels in portLib order, joined by '_'. An empty portLib throws on portLib[-1].
         /// </summary>
         public static string GetPortsLabel() {
             var stringBuilder = new StringBuilder(60);
@@ -529,10 +529,8 @@ namespace Extension {
             }
             int num2 = portIdList.Count - 1;
             for (int j = 0; j < num2; j++) {
-                ushort num3 = portIdList[j];
                 stringBuilder.Append(portLib[j].PortLabel).Append("_");
             }
-            ushort num5 = portIdList[num2];
             stringBuilder.Append(portLib[num2].PortLabel);
             return stringBuilder.ToString();
         }

@@ -420,11 +420,19 @@ namespace ScriptEditor
         /// </summary>
         public void AddKeyCode()
         {
+            if (SelectedSlaveNode() is SlaveNode sn)
+                CreateKeyCodeNode(sn.SlaveID);
+        }
+
+        /// <summary>
+        /// The selected slave, or the slave above the selected node; null when there is none.
+        /// </summary>
+        private SlaveNode SelectedSlaveNode()
+        {
             TreeNode node = SelectedNode;
             while (node != null && !(node is SlaveNode))
                 node = node.Parent;
-            if (node is SlaveNode sn)
-                CreateKeyCodeNode(sn.SlaveID);
+            return node as SlaveNode;
         }
         #endregion
 
@@ -1645,10 +1653,7 @@ namespace ScriptEditor
         /// </summary>
         public CustomTreeNode CreateKeyCodeNode(ushort slaveAddr, int addressIn = 140)
         {
-            TreeNode node = SelectedNode;
-            while (node != null && !(node is SlaveNode))
-                node = node.Parent;
-            if (node is SlaveNode sn && sn.SlaveID == slaveAddr && sn.Parent is PortNode pn && !sn.AddressInvalid((ushort)addressIn))
+            if (SelectedSlaveNode() is SlaveNode sn && sn.SlaveID == slaveAddr && sn.Parent is PortNode pn && !sn.AddressInvalid((ushort)addressIn))
             {
                 VariableData vd = new VariableData(sn.GetNewName(), (ushort)addressIn, slaveAddr) { Format = FormatType.Long, ByteCount = 32 };
                 VariableNode vn = new VariableNode(ref vd);
@@ -1673,7 +1678,7 @@ namespace ScriptEditor
                 foreach (string subName in vn.subNameService.CreateKeyCodeSubNodeNames(ref parentName))
                 {
                     SubVariableData svd = new SubVariableData(subName, vn.GetNewSubVarID());
-                    SubVariableNode svn = new SubVariableNode(ref svd) { ID = svd.ID };
+                    SubVariableNode svn = new SubVariableNode(ref svd);
                     vn.TryAddSubNode(ref svn);
                     nodeHost.AddSubVarToDic(pn.PortID, sn.SlaveID, vn.VarName, ref svd);
                 }
