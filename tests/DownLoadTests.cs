@@ -18,16 +18,15 @@ namespace Suite.Tests
         readonly string pkg = Path.Combine(Application.StartupPath, "VALMEZA_LCD01.pkg");
 
         // DownLoad starts pkgtool.exe from Application.StartupPath, which in a test run is the test
-        // host's folder: the tool and its inputs are put there for the test and removed after it.
-        static readonly string[] placed = { "pkgtool.exe", "bootloader.sys", "kproc.sys", "VALMEZA_LCD01.pkg" };
+        // host's folder: the tool is put there for the test, and its inputs and output are written
+        // there and removed after it.
+        readonly IDisposable pkgTool = UiHelper.BesideHost("pkgtool.exe");
+        static readonly string[] written = { "bootloader.sys", "kproc.sys", "VALMEZA_LCD01.pkg" };
 
         public DownLoadTests()
         {
             // pkgtool writes its -o file into the current folder; DownLoad is started from its own.
             Environment.CurrentDirectory = Application.StartupPath;
-            string built = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-            if (built != Application.StartupPath)
-                File.Copy(Path.Combine(built, "pkgtool.exe"), "pkgtool.exe", true);
             Directory.CreateDirectory(Path.Combine(project, "sub"));
             File.WriteAllText(Path.Combine(project, "main.txt"), "project-main");
             File.WriteAllText(Path.Combine(project, "sub", "page.txt"), "project-page");
@@ -40,8 +39,8 @@ namespace Suite.Tests
         public void Dispose()
         {
             Directory.Delete(project, true);
-            if (AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') != Application.StartupPath)
-                foreach (string f in placed) File.Delete(f);
+            foreach (string f in written) File.Delete(f);
+            pkgTool.Dispose();
         }
 
         static string Text(string path) => Encoding.UTF8.GetString(File.ReadAllBytes(path));
