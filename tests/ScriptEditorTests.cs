@@ -150,6 +150,28 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void SvmCountsOnlyThePortsWhoseHeadsItWrites()
+        {
+            // Port 2 gets a variable; port 3 keeps only its first slave.
+            Do(Port(2).Nodes[0], () => Tree.AddNode());
+            string xml = Path.Combine(dir, "project.xml");
+            Tree.SaveToXmlFile(xml);
+            editor.Dispose();
+            editor = Open(xml);
+
+            Assert.True(Tree.nodeHost.VarDicSort());
+            string error = "", path = dir;
+            Assert.True(Tree.nodeHost.Export(ref path, ref error), error);
+
+            byte[] svm = File.ReadAllBytes(Path.Combine(dir, "svm.bin"));
+            Assert.Equal(0, BitConverter.ToInt32(svm, 8));
+            int ports = BitConverter.ToInt32(svm, 12);
+            Assert.Equal(1, ports);
+            // The one head written: port index 1 (port 2), one slave, its data just past the heads.
+            Assert.Equal(new[] { 1, 1, 12 * ports }, new[] { 24, 28, 32 }.Select(at => BitConverter.ToInt32(svm, at)));
+        }
+
+        [Fact]
         public void ClearAllEmptiesTheTreeAfterConfirmation()
         {
             BuildProject();

@@ -230,7 +230,8 @@ namespace ScriptEditor
         /// <summary>
         /// svm.bin holds two sections. The first is for ports with ScreenOptimize enabled, indexed
         /// per screen layer. The second is for the other ports, indexed per slave only. Only ports
-        /// that have an entry in var_map_dict_port_scr are included. Each group is sorted so its
+        /// that have layers (first section) or slaves (second section) in the map that section
+        /// reads are included, since a port without them gets no head. Each group is sorted so its
         /// section lists ports in ascending id order.
         /// </summary>
         public bool ExportVarIndexFile(string filePath, ref string error_message)
@@ -244,8 +245,11 @@ namespace ScriptEditor
                 {
                     if (var_map_dict_port_scr.ContainsKey(item.Key))
                     {
-                        if (item.Value.ScreenOptimize == DisableEnableType.Enable) optiPorts.Add(item.Key);
-                        else nonOptiPorts.Add(item.Key);
+                        if (item.Value.ScreenOptimize == DisableEnableType.Enable)
+                        {
+                            if (var_map_dict_port_scr[item.Key].Count > 0) optiPorts.Add(item.Key);
+                        }
+                        else if (var_map_dict_port[item.Key].Count > 0) nonOptiPorts.Add(item.Key);
                     }
                 }
                 optiPorts.Sort(); nonOptiPorts.Sort();

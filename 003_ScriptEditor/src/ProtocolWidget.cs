@@ -19,7 +19,7 @@ namespace ScriptEditor
         }
 
         [Browsable(true)]
-        [GlobalizedCategory("Protocol")]
+        [GlobalizedCategory("ProtocolSettings")]
         [PropertyOrder(1)]
         [TypeConverter(typeof(LocalizedEnumConverter))]
         public ProtocolType Protocol
@@ -37,7 +37,7 @@ namespace ScriptEditor
         /// The panel's own address when it is the Modbus slave.
         /// </summary>
         [Browsable(true)]
-        [GlobalizedCategory("Protocol")]
+        [GlobalizedCategory("ProtocolSettings")]
         [PropertyOrder(2)]
         public ushort Slave
         {
@@ -46,7 +46,7 @@ namespace ScriptEditor
         }
 
         [Browsable(true)]
-        [GlobalizedCategory("Protocol")]
+        [GlobalizedCategory("ProtocolSettings")]
         [PropertyOrder(3)]
         public uint CycleTime
         {
@@ -55,7 +55,7 @@ namespace ScriptEditor
         }
 
         [Browsable(true)]
-        [GlobalizedCategory("Protocol")]
+        [GlobalizedCategory("ProtocolSettings")]
         [PropertyOrder(4)]
         public uint DelayTime
         {
@@ -64,7 +64,7 @@ namespace ScriptEditor
         }
 
         [Browsable(true)]
-        [GlobalizedCategory("Protocol")]
+        [GlobalizedCategory("ProtocolSettings")]
         [PropertyOrder(5)]
         public uint ResponseTimeout
         {
@@ -73,7 +73,7 @@ namespace ScriptEditor
         }
 
         [Browsable(true)]
-        [GlobalizedCategory("Protocol")]
+        [GlobalizedCategory("ProtocolSettings")]
         [PropertyOrder(6)]
         public uint MultiRead
         {
@@ -82,7 +82,7 @@ namespace ScriptEditor
         }
 
         [Browsable(true)]
-        [GlobalizedCategory("Protocol")]
+        [GlobalizedCategory("ProtocolSettings")]
         [PropertyOrder(7)]
         [TypeConverter(typeof(LocalizedEnumConverter))]
         public DisableEnableType ScreenOptimize
@@ -92,7 +92,7 @@ namespace ScriptEditor
         }
 
         [Browsable(true)]
-        [GlobalizedCategory("Protocol")]
+        [GlobalizedCategory("ProtocolSettings")]
         [PropertyOrder(8)]
         [TypeConverter(typeof(LocalizedEnumConverter))]
         public SaveDataType SaveData
