@@ -523,11 +523,7 @@ namespace Extension {
         /// </summary>
         public static string GetPortsLabel() {
             var stringBuilder = new StringBuilder(60);
-            var portIdList = new List<ushort>();
-            for (int i = 0; i < portLib.Count; i++) {
-                portIdList.Add(portLib[i].PortID);
-            }
-            int num2 = portIdList.Count - 1;
+            int num2 = portLib.Count - 1;
             for (int j = 0; j < num2; j++) {
                 stringBuilder.Append(portLib[j].PortLabel).Append("_");
             }
