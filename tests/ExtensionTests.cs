@@ -151,6 +151,21 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void IdsStartAtTheMinimumAndBadNamesAreRefused()
+        {
+            var ids = new IDService(200);
+            Assert.Equal(200, ids.GetNewID());
+            Assert.Equal(201, ids.GetNewID());
+
+            var names = new NameService();
+            Assert.True(names.AddName("Var1"));
+            names.ValidateName("Var2");
+            Assert.Throws<ArgumentException>(() => names.ValidateName("Var1"));
+            Assert.Throws<ArgumentException>(() => names.ValidateName(""));
+            Assert.Throws<ArgumentException>(() => names.ValidateName("a b"));
+        }
+
+        [Fact]
         public void Crc16IsTheModbusCrc()
         {
             byte[] check = System.Text.Encoding.ASCII.GetBytes("123456789");

@@ -82,10 +82,10 @@ namespace Extension
                     return id;
                 }
             }
-            // From here on IDs come from the list range starting at 128. The loop stops before
-            // 65535, so that value is never handed out.
+            // From here on IDs come from the list range starting at 128, or at min_id when that
+            // is higher. The loop stops before 65535, so that value is never handed out.
             this.id_lib_ex.Sort();
-            id = id_lib_num;
+            id = Math.Max(this.min_id, (UInt16)id_lib_num);
             for (; id < limit_id_num; ++id)
             {
                 if (false == this.id_lib_ex.Contains(id))

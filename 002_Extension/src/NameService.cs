@@ -178,8 +178,8 @@ namespace Extension
         // 等于 IsValidName
         public void ValidateName(string name)
         {
-            // Does not throw, so an invalid name passes without any signal.
-            this.IsValidName(name);
+            if (!this.IsValidName(name))
+                throw new ArgumentException("Invalid or duplicate name: " + name, "name");
         }
         /// <summary>
         /// 检测名字是否存在
