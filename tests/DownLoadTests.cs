@@ -39,7 +39,7 @@ namespace Suite.Tests
         public void Dispose()
         {
             Directory.Delete(project, true);
-            foreach (string f in written) File.Delete(f);
+            foreach (string f in written) File.Delete(Path.Combine(Application.StartupPath, f));
             pkgTool.Dispose();
         }
 
@@ -69,10 +69,12 @@ namespace Suite.Tests
         [Fact]
         public void EachContentChoiceAndTheFormatOptionReachThePackage()
         {
+            // The kernel files and the package stay beside the program whatever the current folder.
+            Environment.CurrentDirectory = Path.GetTempPath();
             var form = Start(project);
             UiHelper.Field<CheckBox>(form, "cbFormat").Checked = true;
             UiHelper.Field<RadioButton>(form, "rbKernel").Checked = true;
-            UiHelper.Call(form, "button2_Click", form, EventArgs.Empty);
+            Assert.Empty(UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button2_Click", form, EventArgs.Empty)));
             string content = Text(pkg);
             Assert.Contains("data0:bootloader.sys", content);
             Assert.Contains("kernel-image", content);
@@ -99,6 +101,20 @@ namespace Suite.Tests
             var shown = UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button2_Click", form, EventArgs.Empty));
             Assert.Single(shown);
             Assert.False(File.Exists(pkg));
+
+            // A package picked with 选择 is the user's own: a failing build leaves it.
+            string own = Path.Combine(project, "own.pkg");
+            File.WriteAllText(own, "own");
+            var ofd = UiHelper.Field<OpenFileDialog>(form, "ofd");
+            UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button1_Click", form, EventArgs.Empty), d =>
+            {
+                // Mono's file dialog: type the path and press Open.
+                UiHelper.Field<ComboBox>(ofd, "fileNameComboBox").Text = own;
+                UiHelper.Field<Button>(ofd, "openSaveButton").PerformClick();
+            });
+            Assert.Equal(own, UiHelper.Field<TextBox>(form, "tbPkgFile").Text);
+            UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button2_Click", form, EventArgs.Empty));
+            Assert.True(File.Exists(own));
         }
 
         [Fact]

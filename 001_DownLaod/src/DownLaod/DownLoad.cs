@@ -42,6 +42,10 @@ namespace DownLaod
         /// </summary>
         private byte[] data;
         private ComType mComType;
+        /// <summary>
+        /// Held for the life of the form, so later copies find it.
+        /// </summary>
+        private System.Threading.Mutex my;
 
         public DownLoad(string[] args)
         {
@@ -117,10 +121,14 @@ namespace DownLaod
             bool bRunFlag;
             // bRunFlag is false when another running copy already created this named mutex, and
             // this copy then closes.
-            System.Threading.Mutex my= new System.Threading.Mutex(true, "仅一次", out bRunFlag);
+            my= new System.Threading.Mutex(true, "仅一次", out bRunFlag);
             if (bRunFlag)
                 my.ReleaseMutex();
-            else Close();
+            else
+            {
+                Close();
+                return;
+            }
             // Selected before createPkg runs, so the package built at start holds the project
             // partition only.
             rbProject.Checked = true;
@@ -177,7 +185,8 @@ namespace DownLaod
 
                 foreach (string dir in dirs)
                 {
-                    CopyDir(dir, saveDirPath + "/" + Path.GetFileName(dir));
+                    if (!CopyDir(dir, saveDirPath + "/" + Path.GetFileName(dir)))
+                        return false;
                 }
                 return true;
             }
@@ -208,9 +217,7 @@ namespace DownLaod
                 foreach (string file in files)
                 {
                     string pFilePath = saveDirPath + "/" + Path.GetFileName(file);
-                    // Paths from Directory.GetFiles and GetDirectories start with sourceDirPath,
-                    // so these name checks match only when sourceDirPath is "A:".
-                    if (!File.Exists(pFilePath) && (file != "A:project.itu"))
+                    if (!File.Exists(pFilePath) && (Path.GetFileName(file) != "project.itu"))
                     {
                         File.Copy(file, pFilePath, true);
                     }
@@ -219,11 +226,12 @@ namespace DownLaod
 
                 foreach (string dir in dirs)
                 {
-                    if (dir != "A:ImageFile" && dir != "A:font")
+                    if (Path.GetFileName(dir) != "ImageFile" && Path.GetFileName(dir) != "font")
                     {
                         // Subfolders go through CopyDir, so files inside them are copied without
                         // these exclusions.
-                        CopyDir(dir, saveDirPath + "/" + Path.GetFileName(dir));
+                        if (!CopyDir(dir, saveDirPath + "/" + Path.GetFileName(dir)))
+                            return false;
                     }
                 }
                 return true;
@@ -245,7 +253,7 @@ namespace DownLaod
                 //去除文件夹和子文件的只读属性
                 //去除文件夹的只读属性
                 DirectoryInfo fileInfo = new DirectoryInfo(file);
-                fileInfo.Attributes = FileAttributes.Normal & FileAttributes.Directory;
+                fileInfo.Attributes = FileAttributes.Normal | FileAttributes.Directory;
 
                 //去除文件的只读属性
                 File.SetAttributes(file, FileAttributes.Normal);
@@ -261,6 +269,7 @@ namespace DownLaod
                         if (File.Exists(f))
                         {
                             //如果有子文件删除文件
+                            File.SetAttributes(f, FileAttributes.Normal);
                             File.Delete(f);
                         }
                         else
@@ -321,28 +330,30 @@ namespace DownLaod
             if (File.Exists(PkgToolPath))
             {
                 upgradeButton.Enabled = false;
-                // No WorkingDirectory is set, so bootloader.sys, kproc.sys and the -o output
-                // resolve against this process's current directory. PKGFileName points into
-                // Application.StartupPath, so the two agree only when they are the same folder.
+                // pkgtool runs in path, so bootloader.sys, kproc.sys and the -o output resolve
+                // against the folder where PKGFileName points by default.
                 System.Diagnostics.Process process = new System.Diagnostics.Process 
                 { 
                     StartInfo = 
                     { 
                         FileName = PkgToolPath,
-                        Arguments=arguments
+                        Arguments=arguments,
+                        WorkingDirectory = path
                     } 
                 }; 
                 process.Start();
                 // Blocks the UI thread until pkgtool ends.
                 process.WaitForExit();
-                // A failed build removes any older package, so neither download path can pick it
-                // up; both check File.Exists(PKGFileName).
-                if (process.ExitCode !=0)
+                int exitCode = process.ExitCode;
+                process.Dispose();
+                // A failed build removes the older generated package, so neither download path can
+                // pick it up; both check File.Exists(PKGFileName). A package picked with 选择 stays.
+                if (exitCode !=0)
                 {
                     MessageBox.Show("生成pkg失败，文件名和路径名不能含有中文字符", "提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     upgradeButton.Enabled = true;
-                    if (File.Exists(PKGFileName))       //删除旧的pkg文件
-                        File.Delete(PKGFileName);
+                    if (File.Exists(path + "\\VALMEZA_LCD01.pkg"))       //删除旧的pkg文件
+                        File.Delete(path + "\\VALMEZA_LCD01.pkg");
                     return false;
                 }
                 upgradeButton.Enabled = true;
