@@ -130,6 +130,28 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void FlashTakesTheHexDigitFAndRefusesPastedNonHex()
+        {
+            Open(4, 1);
+            var flash = Assert.IsType<Flash>(Page);
+            var data = In<TextBox>(flash, "WriteDataTextBox");
+            foreach (var box in new[] { data, In<TextBox>(flash, "StartAddressTextBox") })
+            {
+                var key = new KeyPressEventArgs('F');
+                UiHelper.Call(flash, box == data ? "WriteDataTextBox_KeyPress" : "AddressTextBox_KeyPress", box, key);
+                Assert.False(key.Handled);
+            }
+            data.Text = "ff";
+            Assert.Equal("EE 87 00 00 00 00 FF FF FC FF FF", In<TextBox>(flash, "WriteFlashInstructionTextBox").Text.Trim());
+
+            data.Text = "31 zz";
+            var shown = UiHelper.AnswerDialogs(() => Click(In<FormsButton>(flash, "WriteFlashInstructionButton")));
+            Assert.Contains("指令格式错误", Assert.Single(shown));
+            Thread.Sleep(200);
+            Assert.Equal("", panel.Frames);
+        }
+
+        [Fact]
         public void BatchUpdateFrameReachesThePanel()
         {
             Open(2, 19);

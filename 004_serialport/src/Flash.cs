@@ -59,7 +59,7 @@ namespace serialport
             //按键事件
             StartTextBox.KeyPress += AddressTextBox_KeyPress;
             StartAddressTextBox.KeyPress += AddressTextBox_KeyPress;
-            BytesCountTextBox.KeyPress += AddressTextBox_KeyPress;
+            BytesCountTextBox.KeyPress += LengthTextBox_KeyPress;
             LengthTextBox.KeyPress += LengthTextBox_KeyPress;
 
             //TextChanged事件
@@ -99,15 +99,14 @@ namespace serialport
         {
             if (DecimalRadioButton.Checked) //如果是10进制
             {
-                if (!char.IsNumber(e.KeyChar) && e.KeyChar != 8)//8是退格
+                if ((e.KeyChar < '0' || e.KeyChar > '9') && e.KeyChar != 8)//8是退格
                 {
                     e.Handled = true;
                 }
             }
             else //如果是16进制
             {
-                // Hex addresses and counts share the data filter: digits, A–E in either case and
-                // backspace.
+                // Hex addresses share the data filter: digits, A–F in either case and backspace.
                 WriteDataTextBox_KeyPress(sender, e);
             }
         }
@@ -198,12 +197,12 @@ namespace serialport
         }
 
         #region 写数据到FLASH事件
-        private void WriteDataTextBox_KeyPress(object sender, KeyPressEventArgs e) //写数据只能输入数字和a~e 数据，部输入Ffg等值
+        private void WriteDataTextBox_KeyPress(object sender, KeyPressEventArgs e) //写数据只能输入数字和a~f 数据，不输入g等值
         {
-            if (char.IsNumber(e.KeyChar)
+            if ((e.KeyChar >= '0' && e.KeyChar <= '9')
                 || e.KeyChar == 8                               //8是退格
-                || (e.KeyChar >= 'a' && e.KeyChar <= 'e')       //判断小写字母a~e
-                || (e.KeyChar >= 'A' && e.KeyChar <= 'E'))      //判断大写字母A~E
+                || (e.KeyChar >= 'a' && e.KeyChar <= 'f')       //判断小写字母a~f
+                || (e.KeyChar >= 'A' && e.KeyChar <= 'F'))      //判断大写字母A~F
             {
                 e.Handled = false; //接受输入
             }
@@ -252,8 +251,16 @@ namespace serialport
         private void WriteDataTextBox_TextChanged(object sender, EventArgs e)
         {
             Input(sender, e);
-            // Input runs first so WriteFlash splits single-space separated pairs.
-            WriteFlash(sender, e);
+            // Input runs first so WriteFlash splits single-space separated pairs. Pasted text may
+            // hold non-hex characters: no command is shown for it.
+            try
+            {
+                WriteFlash(sender, e);
+            }
+            catch (FormatException)
+            {
+                WriteFlashInstructionTextBox.Clear();
+            }
         }
 
         #endregion
@@ -314,7 +321,7 @@ namespace serialport
         #region 读Flash长度
         private void LengthTextBox_KeyPress(object sender, KeyPressEventArgs e) //读数据只能输入数字
         {
-            if (!char.IsNumber(e.KeyChar) && e.KeyChar != 8) //8是退格
+            if ((e.KeyChar < '0' || e.KeyChar > '9') && e.KeyChar != 8) //8是退格
             {
                 e.Handled = true;
             }
@@ -324,7 +331,15 @@ namespace serialport
         private void WriteFlashInstructionButton_Click(object sender, EventArgs e)
         {
             // Rebuilt before sending because mInstruction may still hold the read command.
-            WriteFlash(sender, e);
+            try
+            {
+                WriteFlash(sender, e);
+            }
+            catch (FormatException ex)
+            {
+                MessageBox.Show("指令格式错误：" + ex.Message, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             SerialCommand.SendByteData(mInstruction);
         }
 

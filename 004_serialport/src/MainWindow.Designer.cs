@@ -47,6 +47,8 @@ namespace serialport
 		private CameraSet cameraSetup;
 
 		public static MainWindow mMainWindow;
+		/// <summary>Held for the life of the window, so later copies find it.</summary>
+		private System.Threading.Mutex mutex;
 		protected static SerialCommand serialCmd;
 		public static CommandWindow cmd_window;
 		protected UserControl current_page_item;
@@ -64,7 +66,7 @@ namespace serialport
 
 		public MainWindow(string[] args)
 		{
-			var mutex = new System.Threading.Mutex(true, "仅一次", out var createOne);
+			mutex = new System.Threading.Mutex(true, "仅一次", out var createOne);
 			if (createOne)
 			{
 				mutex.ReleaseMutex();
@@ -102,7 +104,7 @@ namespace serialport
 		/// <param name="e"></param>
 		private void OnTreeViewDrawing(object sender, DrawTreeNodeEventArgs e)
 		{
-			if (e.State == TreeNodeStates.Selected)
+			if ((e.State & TreeNodeStates.Selected) != 0)
 			{
 				e.Graphics.FillRectangle(brush, e.Bounds);
 				e.Graphics.DrawString(e.Node.Text, mFont, brush2, (RectangleF)e.Bounds, sf);
@@ -634,6 +636,8 @@ namespace serialport
 			{
 				this.components.Dispose();
 			}
+			if (disposing && mutex != null)
+				mutex.Dispose();
 			base.Dispose(disposing);
 		}
 

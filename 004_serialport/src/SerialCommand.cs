@@ -12,8 +12,8 @@ namespace serialport
     public class SerialCommand
     {
         /// <summary>
-        /// Static, so every instance shares one port; constructing another SerialCommand replaces
-        /// it for the static send methods as well.
+        /// Static, so every instance shares one port; constructing another SerialCommand closes
+        /// it and replaces it for the static send methods as well.
         /// </summary>
         protected static SerialPort sp;
         /// <summary>
@@ -28,6 +28,7 @@ namespace serialport
 
         public SerialCommand()
         {
+            sp?.Close();
             sp = new SerialPort();
             sp.DataReceived += new SerialDataReceivedEventHandler(On_sp_data_received);
         }
