@@ -191,6 +191,42 @@ namespace Suite.Tests
             Assert.Equal("Speed [2,1]", widget.VariableInfo.ToString());
             Assert.Contains("Speed", step.Text);
             Assert.Contains(((LogicProcessNode)step).LpID, Tree.nodeHost.var_data_dic[2][1]["Speed"].GetLpBinds());
+
+            // Renaming the variable renames it in the step's text.
+            Tree.SelectedNode = v;
+            Set("VariableName", "Rate");
+            Assert.Contains("Rate", step.Text);
+        }
+
+        [Fact]
+        public void AJumpKeepsTheWatchedAndTheComparedVariablesApart()
+        {
+            AddVariable(Port(2).Nodes[0], "Speed");
+            AddVariable(Port(3).Nodes[0], "Level");
+            Do(Tree.lpTopNode, () => Tree.AddNode());
+            Set("UsageType", FunctionType.AssembleInstruction);
+            Set("Instruct", InstructType.Instruct_JUMP);
+            Set("ParameterType", ParameterType.Variable);
+            Set("ExecutionCondition", ConditionType.Equal);
+            Set("ConditionVarInfo", new VarInfo("Speed", 2, 1));
+            Set("ConditionParameterVarInfo", new VarInfo("Level", 3, 1));
+            var jump = (LogicProcess_Instruct)ModbusEditor.propertyGrid.SelectedObject;
+            Assert.Equal("Speed [2,1]", jump.ConditionVarInfo.ToString());
+            Assert.Equal("Level [3,1]", jump.ConditionParameterVarInfo.ToString());
+        }
+
+        [Fact]
+        public void ASubVariableNameIsUniqueWithinItsVariable()
+        {
+            var local = (VariableNode)Do(Tree.varTopNode.localNode, () => Tree.AddNode());
+            var a = (SubVariableNode)Do(local, () => Tree.AddNode(true));
+            var b = (SubVariableNode)Do(local, () => Tree.AddNode(true));
+            string before = b.subVarBase.VariableName;
+            Set("VariableName", a.subVarBase.VariableName);
+            Assert.Equal(before, b.subVarBase.VariableName);
+            // The name of a variable is no sub-variable's name.
+            Set("VariableName", local.VarName);
+            Assert.Equal(local.VarName, b.subVarBase.VariableName);
         }
 
         [Fact]

@@ -112,14 +112,23 @@ namespace Suite.Tests
         public void ASavedProjectLoadsBackIntoTheSameTree()
         {
             BuildProject();
+            Do(Tree.lpTopNode, () => Tree.AddNode());
             string xml = Path.Combine(dir, "project.xml");
             Tree.SaveToXmlFile(xml);
             string before = Dump(Tree.Nodes);
             editor.Dispose();
 
+            // An attribute that does not convert is skipped alone; a step stored without an ID
+            // gets one of its own.
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace("Format=\"0\"", "Format=\"Bogus\"")
+                .Replace("<LogicProcessWidget ID=\"0\"", "<LogicProcessWidget ID=\"5\"").Replace("<LogicProcessWidget ID=\"1\"", "<LogicProcessWidget ID=\"-1\""));
             editor = Open(xml);
             Assert.Equal(before, Dump(Tree.Nodes));
             Assert.Contains("Speed", Tree.nodeHost.var_data_dic[2][1].Keys);
+            Assert.Equal(new[] { 5, 6 }, Tree.lpTopNode.Nodes.Cast<LogicProcessNode>().Select(n => (int)n.LpID));
+            Assert.Equal(2, Tree.nodeHost.lp_data_dic.Count);
+
+            Assert.ThrowsAny<Exception>(() => Tree.SaveToXmlFile(Path.Combine(dir, "missing", "project.xml")));
         }
 
         [Fact]
@@ -150,6 +159,45 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void ExportWritesFactorsStringsAndLocalSubVariablesAsSet()
+        {
+            BuildProject();
+            var local = (VariableNode)Tree.varTopNode.localNode.Nodes[0];
+            var field = (SubVariableNode)Do(local, () => Tree.AddNode(true));
+            Do(Port(2).Nodes[0].Nodes[0], () => { });
+            Set("FactorEnable", BoolType.Yes);
+            Set("Factor", 0.5f);
+            Do(Tree.varTopNode.localNode, () => Tree.AddNode());
+            Set("Format", FormatType.String);
+            Set("CharSet", CharSetType.Unicode);
+            Set("DefaultString", "AB");
+
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            string[] files = new string[2];
+            try
+            {
+                foreach (int i in new[] { 0, 1 })
+                {
+                    // The binaries do not depend on the culture's decimal sign.
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(i == 0 ? "en-US" : "de-DE");
+                    string path = Path.Combine(dir, i.ToString());
+                    Directory.CreateDirectory(path);
+                    string error = "";
+                    Assert.True(Tree.nodeHost.VarDicSort());
+                    Assert.True(Tree.nodeHost.Export(ref path, ref error), error);
+                    files[i] = string.Join("|", Directory.GetFiles(path).OrderBy(f => f).Select(f => Convert.ToBase64String(File.ReadAllBytes(f))));
+                }
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal(files[0], files[1]);
+
+            string all = string.Concat(Directory.GetFiles(Path.Combine(dir, "0")).Select(f => Encoding.Unicode.GetString(File.ReadAllBytes(f))));
+            Assert.Contains("AB", all);
+            byte[] lvm = File.ReadAllBytes(Path.Combine(dir, "0", "lvm.bin"));
+            Assert.Contains(local.VarName + "/" + field.VarName, Encoding.Default.GetString(lvm));
+        }
+
+        [Fact]
         public void SvmCountsOnlyThePortsWhoseHeadsItWrites()
         {
             // Port 2 gets a variable; port 3 keeps only its first slave.
@@ -169,6 +217,34 @@ namespace Suite.Tests
             Assert.Equal(1, ports);
             // The one head written: port index 1 (port 2), one slave, its data just past the heads.
             Assert.Equal(new[] { 1, 1, 12 * ports }, new[] { 24, 28, 32 }.Select(at => BitConverter.ToInt32(svm, at)));
+        }
+
+        [Fact]
+        public void AScreenOptimizedPortMapsOnlyTheVariablesOfEachScreen()
+        {
+            var slave = Port(2).Nodes[0];
+            Do(slave, () => Tree.AddNode());
+            Set("VariableName", "Speed");
+            Set("VariableAddress", (ushort)10);
+            var other = Do(slave, () => Tree.AddNode());
+            Set("VariableAddress", (ushort)100);
+            Do(Port(2), () => { });
+            Set("ScreenOptimize", DisableEnableType.Enable);
+            Do(Tree.lpTopNode, () => Tree.AddNode());
+            Set("VariableInfo", new VarInfo("Speed", 2, 1));
+            Set("ScreenID", (ushort)3);
+
+            var sizes = new long[2];
+            foreach (int i in new[] { 0, 1 })
+            {
+                // The variable tied to no screen is left out of the screen's map.
+                if (i == 1) Do(other, () => Tree.RemoveNode());
+                string error = "", path = dir;
+                Assert.True(Tree.nodeHost.VarDicSort());
+                Assert.True(Tree.nodeHost.Export(ref path, ref error), error);
+                sizes[i] = new FileInfo(Path.Combine(dir, "svm.bin")).Length;
+            }
+            Assert.Equal(sizes[1], sizes[0]);
         }
 
         [Fact]

@@ -414,8 +414,8 @@ namespace ScriptEditor
         {
             int count = item.ContinuityCount;
             if (count > maxCount) {
-                // Example: count 250 with maxCount 125 gives two full pieces plus a tail of 0, and
-                // a tail of 0 makes a final pair whose end is one below its start.
+                // Example: count 250 with maxCount 125 gives two full pieces and no tail; count 260
+                // gives a third piece of 10.
                 int tail = count % maxCount;
                 int distance = maxCount - 1;
                 int start = item.StartAddr;
@@ -425,7 +425,8 @@ namespace ScriptEditor
                     start += maxCount;
                 }
 
-                partList.Add(new ContinuityPair(start, start + tail - 1, item.singleFlag));
+                if (tail > 0)
+                    partList.Add(new ContinuityPair(start, start + tail - 1, item.singleFlag));
             } else {
                 partList.Add(item);
             }

@@ -70,21 +70,24 @@ namespace ScriptEditor
                     continue;
                 }
 
-                // Only browsable properties other than Locked are collected, so every property
-                // that was browsable ends up hidden.
+                // Browsable properties other than Locked are kept as they are.
                 keep.Add(key);
             }
 
-            foreach (string key in keep)
+            foreach (string key in new ArrayList(properties.Keys))
             {
+                if (keep.Contains(key))
+                {
+                    continue;
+                }
                 System.ComponentModel.PropertyDescriptor prop = properties[key] as System.ComponentModel.PropertyDescriptor;
                 if (prop == null)
                 {
                     continue;
                 }
 
-                // The copy carries Browsable(false) on top of the original attributes, and this
-                // overrides the original setting.
+                // Any other property gets a copy that carries Browsable(false) on top of the
+                // original attributes, and this overrides the original setting.
                 properties[key] = System.ComponentModel.TypeDescriptor.CreateProperty(
                     prop.ComponentType, prop, new BrowsableAttribute(false));
             }

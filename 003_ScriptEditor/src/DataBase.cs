@@ -13,8 +13,7 @@ namespace ScriptEditor
 
         public void XmlToWidget(ref XmlNode xn)
         {
-            // Any exception ends the load silently, and properties already set keep their new
-            // values.
+            // An attribute that fails to convert is skipped; the others are still applied.
             try
             {
                 string strProperty = "";
@@ -22,59 +21,63 @@ namespace ScriptEditor
                 
                 foreach (XmlAttribute xa in xn.Attributes)
                 {
-                    if(xa != null)
+                    try
                     {
-                        // Empty values are skipped, so a property saved with a null value keeps
-                        // its current value on load.
-                        if(xa.Value!="" && xa.Name != "")
+                        if(xa != null)
                         {
-                            strProperty = xa.Name;
-
-                            // Attributes are matched to properties by name; an attribute with no
-                            // matching property is ignored.
-                            PropertyDescriptor pd = pdc[strProperty];
-                            if(pd != null)
+                            // Empty values are skipped, so a property saved with a null value keeps
+                            // its current value on load.
+                            if(xa.Value!="" && xa.Name != "")
                             {
-                                DesignerSerializationVisibilityAttribute d = (DesignerSerializationVisibilityAttribute)pd.Attributes[typeof(DesignerSerializationVisibilityAttribute)];
-                                // Only properties not marked Hidden are read, matching the set
-                                // that ToXmlNode writes.
-                                if(d.Visibility != DesignerSerializationVisibility.Hidden)
+                                strProperty = xa.Name;
+
+                                // Attributes are matched to properties by name; an attribute with no
+                                // matching property is ignored.
+                                PropertyDescriptor pd = pdc[strProperty];
+                                if(pd != null)
                                 {
-                                    if (pd != null)
+                                    DesignerSerializationVisibilityAttribute d = (DesignerSerializationVisibilityAttribute)pd.Attributes[typeof(DesignerSerializationVisibilityAttribute)];
+                                    // Only properties not marked Hidden are read, matching the set
+                                    // that ToXmlNode writes.
+                                    if(d.Visibility != DesignerSerializationVisibility.Hidden)
                                     {
+                                        if (pd != null)
+                                        {
                                         
-                                        // Enums are saved as their integer value, and Enum.Parse
-                                        // accepts that numeric text as well as a member name.
-                                        if (pd.PropertyType.IsEnum)
-                                            pdc[strProperty].SetValue(this, Enum.Parse(pdc[strProperty].PropertyType, xa.Value));
-                                        else if (pd.PropertyType == typeof(Color))
-                                            pdc[strProperty].SetValue(this, CommonFunctions.StringToColor(xa.Value));
-                                        else if (pd.PropertyType == typeof(Extension.VarInfo))
-                                        {
-                                            if (Extension.VarInfo.ConvertFormXml(xa.Value, out Extension.VarInfo vi))
-                                                pdc[strProperty].SetValue(this, vi);
-                                        }
-                                        else
-                                        {
-                                            // An int attribute that does not parse sets the
-                                            // property to 0 rather than keeping its current value.
-                                            if(pd.PropertyType == typeof(int))
+                                            // Enums are saved as their integer value, and Enum.Parse
+                                            // accepts that numeric text as well as a member name.
+                                            if (pd.PropertyType.IsEnum)
+                                                pdc[strProperty].SetValue(this, Enum.Parse(pdc[strProperty].PropertyType, xa.Value));
+                                            else if (pd.PropertyType == typeof(Color))
+                                                pdc[strProperty].SetValue(this, CommonFunctions.StringToColor(xa.Value));
+                                            else if (pd.PropertyType == typeof(Extension.VarInfo))
                                             {
-                                                if (int.TryParse(xa.Value, out int i))
-                                                    pdc[strProperty].SetValue(this, i);
-                                                else
-                                                    pdc[strProperty].SetValue(this, 0);
+                                                if (Extension.VarInfo.ConvertFormXml(xa.Value, out Extension.VarInfo vi))
+                                                    pdc[strProperty].SetValue(this, vi);
                                             }
                                             else
-                                                pdc[strProperty].SetValue(this, pd.Converter.ConvertFromInvariantString(xa.Value));
+                                            {
+                                                // An int attribute that does not parse sets the
+                                                // property to 0 rather than keeping its current value.
+                                                if(pd.PropertyType == typeof(int))
+                                                {
+                                                    if (int.TryParse(xa.Value, out int i))
+                                                        pdc[strProperty].SetValue(this, i);
+                                                    else
+                                                        pdc[strProperty].SetValue(this, 0);
+                                                }
+                                                else
+                                                    pdc[strProperty].SetValue(this, pd.Converter.ConvertFromInvariantString(xa.Value));
+                                            }
                                         }
                                     }
-                                }
                                 
-                            }
+                                }
                             
+                            }
                         }
                     }
+                    catch (Exception) { }
                 }
             }
             catch (Exception) { }

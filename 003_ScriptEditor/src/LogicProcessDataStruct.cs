@@ -761,7 +761,7 @@ namespace ScriptEditor
                     if (bindVarInfo >= 0)
                     {
                         if (bindSubVar_target)
-                            bw.Write((Int32)CondVal);
+                            bw.Write((Int32)TargetValue);
                         else
                         {
                             NodeHost.GetBindVarValueFormat(TargetVarInfo, out FormatType bindType, out bool signed);

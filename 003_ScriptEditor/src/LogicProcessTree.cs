@@ -12,7 +12,7 @@ namespace ScriptEditor
     public class LogicProcessRootNode : CustomTreeNode
     {
         protected IDService lpIDService = new IDService(0);
-        protected Dictionary<int, LogicProcessNode> lpNodes = new Dictionary<int, LogicProcessNode>();
+        protected internal Dictionary<int, LogicProcessNode> lpNodes = new Dictionary<int, LogicProcessNode>();
         public LogicProcessRootNode() : base()
         {
             TreeNodeType = MBTreeNodeType.LPRootNode;
@@ -36,11 +36,11 @@ namespace ScriptEditor
 
         public LogicProcessNode CreateLPWidget(out LogicProcessDataStruct lpds, int insert_index = -1)
         {
-            // Unlike CreateNode, the new node is not registered in lpNodes, so CheckNodesText will
-            // not refresh it.
+            // Registered in lpNodes like CreateNode, so CheckNodesText refreshes it.
             lpds = new LogicProcessDataStruct(lpIDService.GetNewID());
             LogicProcess_BindControl lpbc = new LogicProcess_BindControl(ref lpds);
             LogicProcessNode newNode = new LogicProcessNode(ref lpds);
+            lpNodes.Add(newNode.LpID, newNode);
             // An index of -1 or one past the end appends; any other index inserts before the node
             // currently at that position.
             if (insert_index == -1 || insert_index >= Nodes.Count)
@@ -132,9 +132,9 @@ namespace ScriptEditor
                 // The copy gets a fresh ID so it does not share the source step's ID.
                 lpds.ID = lprNode.GetNewID();
                 lpn = new LogicProcessNode(ref lpds);
-                // The copy is placed directly after the source node, and it is not added to
-                // lpNodes.
+                // The copy is placed directly after the source node and registered in lpNodes.
                 lprNode.Nodes.Insert(selectedNode.Index + 1, lpn);
+                lprNode.lpNodes.Add(lpn.LpID, lpn);
                 lprNode.Expand();
                 return true;
             }

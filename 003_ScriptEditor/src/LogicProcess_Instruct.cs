@@ -107,8 +107,7 @@ namespace ScriptEditor
         [Browsable(true), GlobalizedCategory("Usage"), PropertyOrder(10), Editor(typeof(VarSelector), typeof(System.Drawing.Design.UITypeEditor))]
         public VarInfo ParameterVarInfo
         {
-            // Shares CondVarInfo with ConditionVarInfo and ConditionParameterVarInfo, so editing
-            // one changes all three.
+            // Shares CondVarInfo with ConditionParameterVarInfo, so editing one changes both.
             get { return this.CondVarInfo; }
             set { this.CondVarInfo = value; }
         }
@@ -155,14 +154,16 @@ namespace ScriptEditor
         [Browsable(true), GlobalizedCategory("Condition"), PropertyOrder(2), Editor(typeof(VarSelector), typeof(System.Drawing.Design.UITypeEditor))]
         public VarInfo ConditionVarInfo
         {
-            get { return this.CondVarInfo; }
-            set { this.CondVarInfo = value; }
+            // The watched variable is the step's target, as the JUMP label shows it; the compared
+            // operand keeps CondVarInfo.
+            get { return this.DestVarInfo; }
+            set { this.DestVarInfo = value; }
         }
 
         [Browsable(true), GlobalizedCategory("Condition"), PropertyOrder(10), Editor(typeof(VarSelector), typeof(System.Drawing.Design.UITypeEditor))]
         public VarInfo ConditionParameterVarInfo
         {
-            // Same stored variable as ConditionVarInfo and ParameterVarInfo.
+            // Same stored variable as ParameterVarInfo.
             get { return this.CondVarInfo; }
             set { this.CondVarInfo = value; }
         }

@@ -94,7 +94,16 @@ namespace ScriptEditor
             using (SaveFileDialog sfd = new SaveFileDialog { Filter = "XML|*.xml" })
             {
                 if (sfd.ShowDialog(this) == DialogResult.OK)
-                    scriptTree.SaveToXmlFile(sfd.FileName);
+                {
+                    try
+                    {
+                        scriptTree.SaveToXmlFile(sfd.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, ScriptFormResource.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    }
+                }
             }
         }
 

@@ -103,6 +103,12 @@ namespace ScriptEditor
         {
             if (slaveNodes.ContainsKey(sn.SlaveID))
             {
+                // Another node under a known ID takes the old node's place in the tree as well.
+                if (slaveNodes[sn.SlaveID] != sn)
+                {
+                    Nodes.Insert(slaveNodes[sn.SlaveID].Index, sn);
+                    slaveNodes[sn.SlaveID].Remove();
+                }
                 slaveNodes[sn.SlaveID] = sn;
             }
             else

@@ -362,7 +362,7 @@ namespace ScriptEditor
                                     // index2 is the type slot (0 to 3), and varOffset is that
                                     // slot's data position inside the slave block.
                                     VarTypeMapItem varMapItem = new VarTypeMapItem(index2, varOffset);
-                                    Continuity.GetVariableContinuity(var_map_dict_port[port][slave][index2], ref varMapItem, index2);
+                                    Continuity.GetVariableContinuity(var_map_dict_port_scr[port][layer][slave][index2], ref varMapItem, index2);
 
                                     slaveMapItem.AddItem(varMapItem);
                                     varOffset += varMapItem.GetSize();
@@ -570,6 +570,10 @@ namespace ScriptEditor
                             // slaveHeaderOffset through ref as each entry claims its data.
                             var varLocateMaps = new VarLocateMaps(vds.VariableName, 0, vds.var_loc_info, ref slaveHeaderOffset);
                             slaveMaps.AddMaps(varLocateMaps, ref currentVarOffset);
+
+                            // Sub-items follow their parent, as counted above.
+                            List<VarLocateMaps> subLocMaps = vds.GetSubMaps(ref slaveHeaderOffset);
+                            if (subLocMaps != null) slaveMaps.AddMaps(subLocMaps, ref currentVarOffset);
                         }
                     }
 
@@ -2277,7 +2281,7 @@ namespace ScriptEditor
             List<int> idsToRename = new List<int>();
             if (port == 0)
             {
-                if (local_data_dic.ContainsKey(parentName) && !local_data_dic.ContainsKey(newName))
+                if (local_data_dic.ContainsKey(parentName) && !local_data_dic[parentName].Contais(newName))
                 {
                     local_data_dic[parentName].Rename_subVar(svd.VariableName, newName);
                     rename_done = true;

@@ -15,6 +15,17 @@ namespace ScriptEditor
     public class PropertyHelper
     {
         /// <summary>
+        /// Writes the attribute's private field. A property that carries no such attribute of its
+        /// own gets a shared static instance from the lookup; writing that would change every
+        /// property of every type, so it is left as it is.
+        /// </summary>
+        private static void SetOwnAttribute(FieldInfo fld, Attribute att, object value)
+        {
+            if (att != BrowsableAttribute.Yes && att != BrowsableAttribute.No && att != ReadOnlyAttribute.Yes && att != ReadOnlyAttribute.No)
+                fld.SetValue(att, value);
+        }
+
+        /// <summary>
         /// 设置属性visible
         /// </summary>
         /// <param name="obj"></param>
@@ -37,9 +48,9 @@ namespace ScriptEditor
                     if (props[name].IsBrowsable == visible)
                         continue;
 
-                    // The attribute object may be shared by other properties or instances of the
-                    // type, so the change can show beyond this one entry.
-                    fld.SetValue(props[name].Attributes[attributes], visible);
+                    // The attribute object is shared by every instance of the type, so the change
+                    // shows on all of them.
+                    SetOwnAttribute(fld, props[name].Attributes[attributes], visible);
                 }
             }
             catch (Exception e)
@@ -63,13 +74,13 @@ namespace ScriptEditor
                     if(exceptList.Contains(name))
                     {
                         if (props[name].IsBrowsable == visible)
-                            fld.SetValue(props[name].Attributes[attributes], !visible);
+                            SetOwnAttribute(fld, props[name].Attributes[attributes], !visible);
                     }
                     else
                     {
                         if (props[name].IsBrowsable == visible)
                             continue;
-                        fld.SetValue(props[name].Attributes[attributes], visible);
+                        SetOwnAttribute(fld, props[name].Attributes[attributes], visible);
                     }
                 }
             }
@@ -99,14 +110,14 @@ namespace ScriptEditor
                     if (except == name)
                     {
                         if (props[name].IsBrowsable == visible)
-                            fld.SetValue(props[name].Attributes[attributes], !visible);
+                            SetOwnAttribute(fld, props[name].Attributes[attributes], !visible);
                     }
                     else
                     {
                         if (props[name].IsBrowsable == visible)
                             continue;
 
-                        fld.SetValue(props[name].Attributes[attributes], visible);
+                        SetOwnAttribute(fld, props[name].Attributes[attributes], visible);
                     }
                 }
             }
@@ -137,7 +148,7 @@ namespace ScriptEditor
                     // read-only when false is asked.
                     if (props[name].IsReadOnly == readOnly)
                         continue;
-                    fld.SetValue(props[name].Attributes[attributes], readOnly);
+                    SetOwnAttribute(fld, props[name].Attributes[attributes], readOnly);
                 }
             }
             catch (Exception e)
@@ -158,7 +169,7 @@ namespace ScriptEditor
                 AttributeCollection att = props[propertyName].Attributes;
                 FieldInfo fld = attributes.GetField("browsable", BindingFlags.Instance | BindingFlags.NonPublic);
 
-                fld.SetValue(att[attributes], visible);
+                SetOwnAttribute(fld, att[attributes], visible);
             }
             catch (Exception e)
             {

@@ -617,8 +617,9 @@ namespace ScriptEditor
             }
             catch (Exception ex)
             {
-                // Save errors are only logged, so callers cannot tell that the save failed.
+                // Save errors are logged and passed on, so callers know that the save failed.
                 Console.WriteLine("SaveProjectTreewView: " + ex.Message);
+                throw;
             }
         }
 
@@ -646,15 +647,15 @@ namespace ScriptEditor
                 #region 多线程载入
                 // Variable tasks and instruction tasks use separate locks. The two kinds can run
                 // at the same time, but tasks of the same kind run one at a time because they
-                // share the non-thread-safe lists, the dictionary and the counters.
+                // share the non-thread-safe lists, the dictionary and the counters. The
+                // single-port layout has a task per item, run in file order.
                 object varObj = new object();
                 object lpObj = new object();
                 bool localNode = false;               
                 ushort salveId = 0;
                 // Instructions whose ID is negative get sequential IDs starting at 10000. A stored
-                // non-negative ID moves the counter to that value, and the next generated ID
-                // continues from there without adding one. For example, stored IDs 5 then -1 give
-                // 5 and 5.
+                // non-negative ID moves the counter just past that value, so the next generated ID
+                // follows it. For example, stored IDs 5 then -1 give 5 and 6.
                 int lpId = 10000;
                 List<ProtocolDataStruct> pdsList = new List<ProtocolDataStruct>();
                 List<Task> tasks = new List<Task>();
@@ -748,7 +749,7 @@ namespace ScriptEditor
                                                         }
                                                     });
                                                     tasks.Add(task_tool);
-                                                    task_tool.Start();
+                                                    task_tool.RunSynchronously();
                                                 }
                                                 else if (element.Name == "instructs")
                                                 {
@@ -762,13 +763,13 @@ namespace ScriptEditor
                                                                lpds.ID = lpId;
                                                                lpId++;
                                                            }
-                                                           else lpId = lpds.ID;
+                                                           else lpId = lpds.ID + 1;
                                                            var lpn = new LogicProcessNode(ref lpds);
                                                            lpNodes.Add(lpn);
                                                        }
                                                    });
                                                     tasks.Add(task);
-                                                    task.Start();
+                                                    task.RunSynchronously();
                                                 }
                                             }
                                         }
@@ -901,7 +902,7 @@ namespace ScriptEditor
                                                     lpds.ID = lpId;
                                                     lpId++;
                                                 }
-                                                else lpId = lpds.ID;
+                                                else lpId = lpds.ID + 1;
                                                 var lpn = new LogicProcessNode(ref lpds);
                                                 lpNodes.Add(lpn);
                                             }

@@ -41,9 +41,8 @@ namespace ScriptEditor
                         if(!bindCtrs[kp.Key].Contains(v)) bindCtrs[kp.Key].Add(v);
                     }
                 } else {
-                    // The caller's list is stored by reference, so later adds on either object
-                    // change both.
-                    bindCtrs.Add(kp.Key, kp.Value);
+                    // A copy of the caller's list, so later changes on either object stay apart.
+                    bindCtrs.Add(kp.Key, new List<int>(kp.Value));
                 }
             }
         }

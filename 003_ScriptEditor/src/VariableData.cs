@@ -566,13 +566,14 @@ namespace ScriptEditor
             if (Format == FormatType.String)
             {
                 valOffset = offset;
-                // The string buffer is padded to a 4-byte multiple, e.g. 10 chars gives 12 bytes;
-                // longer defaults are cut to that length.
-                int l = CharCount + (CharCount % 4 != 0 ? 4 - (CharCount % 4) : 0);
+                // The string buffer holds one byte per char, two for Unicode, padded to a 4-byte
+                // multiple, e.g. 10 chars give 12 bytes; longer defaults are cut to that length.
+                int n = CharSet == CharSetType.Unicode ? CharCount * 2 : CharCount;
+                int l = n + (n % 4 != 0 ? 4 - (n % 4) : 0);
                 byte[] b = new byte[l];
                 if (!string.IsNullOrEmpty(DefaultString))
                 {
-                    var dv = System.Text.Encoding.Default.GetBytes(DefaultString);
+                    var dv = (CharSet == CharSetType.Unicode ? System.Text.Encoding.Unicode : System.Text.Encoding.Default).GetBytes(DefaultString);
                     Array.Copy(dv, b, dv.Length < l ? dv.Length : l);
                 }
                 if (ArrayEnale == BoolType.No || ArrayEnale == BoolType.Yes && ArraySize == 1)
@@ -696,10 +697,10 @@ namespace ScriptEditor
             {
                 bw.Write(valOffset);
             }
-            // Factor and offset go out as floats when the format is Float or either has a decimal
-            // point in its current-culture text; otherwise they are truncated to integers. The
-            // choice is recorded in bit 11 by GetBaseData.
-            bool isFloat = (Format == FormatType.Float) || (Factor.ToString().Contains(".") || Offset.ToString().Contains(".")) ? true : false;
+            // Factor and offset go out as floats when the format is Float or either has a
+            // fractional part; otherwise they are written as integers. The choice is recorded in
+            // bit 11 by GetBaseData.
+            bool isFloat = (Format == FormatType.Float) || (Factor != Math.Truncate(Factor) || Offset != Math.Truncate(Offset)) ? true : false;
             if (isFloat)
             {
                 bw.Write(Factor);

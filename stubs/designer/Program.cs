@@ -39,7 +39,15 @@ namespace Designer
                     ModbusEditor.scriptTree.LoadXmlFile(projectFile);
                 Application.Run(editor);
 
-                ModbusEditor.scriptTree.SaveToXmlFile(projectFile);
+                try
+                {
+                    ModbusEditor.scriptTree.SaveToXmlFile(projectFile);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("save failed: " + ex.Message);
+                    return 1;
+                }
                 File.WriteAllText(portsFile, ComPortManager.GetPortLabelStr());
                 Console.WriteLine("wrote " + projectFile + " and " + portsFile);
                 string error = "";
