@@ -164,7 +164,7 @@ namespace Suite.Tests
             BuildProject();
             var local = (VariableNode)Tree.varTopNode.localNode.Nodes[0];
             var field = (SubVariableNode)Do(local, () => Tree.AddNode(true));
-            Do(Port(2).Nodes[0].Nodes[0], () => { });
+            Tree.SelectedNode = Port(2).Nodes[0].Nodes[0];
             Set("FactorEnable", BoolType.Yes);
             Set("Factor", 0.5f);
             Do(Tree.varTopNode.localNode, () => Tree.AddNode());
@@ -228,7 +228,7 @@ namespace Suite.Tests
             Set("VariableAddress", (ushort)10);
             var other = Do(slave, () => Tree.AddNode());
             Set("VariableAddress", (ushort)100);
-            Do(Port(2), () => { });
+            Tree.SelectedNode = Port(2);
             Set("ScreenOptimize", DisableEnableType.Enable);
             Do(Tree.lpTopNode, () => Tree.AddNode());
             Set("VariableInfo", new VarInfo("Speed", 2, 1));

@@ -135,12 +135,12 @@ namespace Suite.Tests
             Open(4, 1);
             var flash = Assert.IsType<Flash>(Page);
             var data = In<TextBox>(flash, "WriteDataTextBox");
-            foreach (var box in new[] { data, In<TextBox>(flash, "StartAddressTextBox") })
-            {
-                var key = new KeyPressEventArgs('F');
-                UiHelper.Call(flash, box == data ? "WriteDataTextBox_KeyPress" : "AddressTextBox_KeyPress", box, key);
-                Assert.False(key.Handled);
-            }
+            var key = new KeyPressEventArgs('F');
+            UiHelper.Call(flash, "WriteDataTextBox_KeyPress", data, key);
+            Assert.False(key.Handled);
+            key = new KeyPressEventArgs('F');
+            UiHelper.Call(flash, "AddressTextBox_KeyPress", In<TextBox>(flash, "StartAddressTextBox"), key);
+            Assert.False(key.Handled);
             data.Text = "ff";
             Assert.Equal("EE 87 00 00 00 00 FF FF FC FF FF", In<TextBox>(flash, "WriteFlashInstructionTextBox").Text.Trim());
 
