@@ -156,6 +156,26 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void DraggingASubVariableOntoAnotherVariableMovesItsDataUnderAFreeID()
+        {
+            var slave = Port(2).Nodes[0];
+            var from = AddVariable(slave, "Speed");
+            var a = (SubVariableNode)Do(from, () => Tree.AddNode(true));
+            var to = AddVariable(slave, "Level");
+            var c = (SubVariableNode)Do(to, () => Tree.AddNode(true));
+            Do(to, () => Tree.AddNode(true));
+            // Field0 and ID 0 are taken in Level, and Speed's own next free ID, 1, is too.
+            TreeNode onto = c;
+            Tree.OnSubVarNodeDrag(ref onto, Drag(a));
+            Assert.Same(to, a.Parent);
+            var ids = to.Nodes.Cast<SubVariableNode>().Select(n => n.subVarBase.ID).ToList();
+            Assert.Equal(3, ids.Distinct().Count());
+            Assert.Equal(a.subVarBase.ID, a.ID);
+            Assert.Empty(Tree.nodeHost.var_data_dic[2][1]["Speed"].GetSubVarNames());
+            Assert.Equal(to.Nodes.Cast<SubVariableNode>().Select(n => n.VarName), Tree.nodeHost.var_data_dic[2][1]["Level"].GetSubVarNames());
+        }
+
+        [Fact]
         public void SortOrdersVariablesAndKeepsTheLocalGroupAndHiddenPorts()
         {
             var slave = Port(2).Nodes[0];
@@ -243,6 +263,8 @@ namespace Suite.Tests
                 Set("UsageType", kind);
                 if (kind == FunctionType.SetVariable || kind == FunctionType.AssembleInstruction)
                     ((LogicProcess_Usage)ModbusEditor.propertyGrid.SelectedObject).DestVarInfo = new VarInfo("Speed", 2, 1);
+                if (kind == FunctionType.AssembleInstruction)
+                    Set("ParameterValue", 7.0);
             }
             Assert.True(Tree.nodeHost.VarDicSort());
             string error = "", path = dir;
@@ -256,6 +278,9 @@ namespace Suite.Tests
                 Assert.Equal(36 * file.Value, BitConverter.ToInt32(data, 12));
                 Assert.Equal(16 + 36 * file.Value, data.Length);
             }
+            // The assembled instruction's payload: mode, parameter type, then the value in Speed's format.
+            byte[] clp = File.ReadAllBytes(Path.Combine(dir, "clp.bin"));
+            Assert.Equal(7, BitConverter.ToInt16(clp, 16 + 36 + 24 + 8));
             byte[] mb = File.ReadAllBytes(Path.Combine(dir, "mb.bin"));
             Assert.Equal(3, BitConverter.ToInt32(mb, 8));
         }

@@ -11,6 +11,7 @@ namespace ScriptEditor
     public class BaseWidget : ICustomTypeDescriptor, IDisposable, IWidget
     {
         private PropertyDescriptorCollection globalizedProps;
+        private Attribute[] globalizedPropsFilter;
         #region override methods
         public BaseWidget()
         {
@@ -73,13 +74,14 @@ namespace ScriptEditor
             return TypeDescriptor.GetEvents(this, true);
         }
         /// <summary>
-        /// Built once and cached, so the attribute filter given on the first call applies to all
-        /// later calls, including calls to the other overload.
+        /// Cached with the attribute filter it was built for, and built again for another filter,
+        /// including the other overload's none.
         /// </summary>
         public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
         {
-            if (globalizedProps == null)
+            if (globalizedProps == null || globalizedPropsFilter != attributes)
             {
+                globalizedPropsFilter = attributes;
                 PropertyDescriptorCollection baseProps = TypeDescriptor.GetProperties(this, attributes, true);
                 globalizedProps = new PropertyDescriptorCollection(null);
                 foreach (PropertyDescriptor oProp in baseProps)
@@ -91,8 +93,9 @@ namespace ScriptEditor
         }
         public PropertyDescriptorCollection GetProperties()
         {
-            if (globalizedProps == null)
+            if (globalizedProps == null || globalizedPropsFilter != null)
             {
+                globalizedPropsFilter = null;
                 PropertyDescriptorCollection baseProps = TypeDescriptor.GetProperties(this, true);
                 globalizedProps = new PropertyDescriptorCollection(null);
                 foreach (PropertyDescriptor oProp in baseProps)

@@ -125,7 +125,7 @@ namespace ScriptEditor
 
                 return xe;
             }
-            catch (Exception) { return null; }
+            catch (Exception) { throw; }
         }
 
         public void CopyFrom(object origin)
@@ -138,11 +138,12 @@ namespace ScriptEditor
                 PropertyDescriptorCollection poriginal = TypeDescriptor.GetProperties(origin, true);
                 for (int i = 0; i < pdc.Count; i++)
                 {
-                    // Properties are paired by index and must have the same name. Parent and ID
-                    // are never copied, so the target keeps its own place and identity.
-                    if(pdc[i].IsBrowsable && pdc[i].Name == poriginal[i].Name && pdc[i].Name != "Parent" && pdc[i].Name != "ID")
+                    // Properties are paired by name. Parent and ID are never copied, so the target
+                    // keeps its own place and identity.
+                    PropertyDescriptor source = poriginal[pdc[i].Name];
+                    if(pdc[i].IsBrowsable && source != null && pdc[i].Name != "Parent" && pdc[i].Name != "ID")
                     {
-                        object obj = poriginal[i].GetValue(origin);
+                        object obj = source.GetValue(origin);
                         // Null source values are skipped, so the target keeps its own value.
                         if(obj != null)
                         {

@@ -74,6 +74,12 @@ namespace ScriptEditor
             { return true; }
             return base.CanConvertTo(context, sourceType);
         }
+        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            if (value is int)
+            { return value; }
+            return base.ConvertFrom(context, culture, value);
+        }
 
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {

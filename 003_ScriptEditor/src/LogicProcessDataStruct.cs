@@ -424,7 +424,7 @@ namespace ScriptEditor
                     }
                     break;
                 case FunctionType.ConditionExecute:
-                    if (MAction2 == ConditionalExecutionActionType.SetVariable || MAction2 == ConditionalExecutionActionType.SetVolume && !mTargetVarInfo.IsEmpty)
+                    if ((MAction2 == ConditionalExecutionActionType.SetVariable || MAction2 == ConditionalExecutionActionType.SetVolume) && !mTargetVarInfo.IsEmpty)
                     {
                         //set cond devs
                         if (!mCondVarInfo.IsEmpty && CondType != ConditionType.Always)

@@ -309,8 +309,7 @@ namespace ScriptEditor
         private byte[] data;
 
         /// <summary>
-        /// Packs all variable arrays immediately; varArrays must be non-null, since a failed pack
-        /// returns null and data.Length then throws.
+        /// Packs all variable arrays immediately; a failed pack throws its own error.
         /// </summary>
         public SlaveData(ushort slaveId, ref List<VariableData>[] varArrays)
         {
@@ -472,11 +471,10 @@ namespace ScriptEditor
             }
             catch (Exception error)
             {
-                // On any failure the error is only printed and null is returned, and varTypeCount
-                // may already be partly counted.
+                // On any failure the error is printed and passed on to the caller.
                 Console.WriteLine("WriteVarArrays : " + error.ToString());
+                throw;
             }
-            return null;
         }
     }
 

@@ -84,8 +84,9 @@ namespace ScriptEditor
                     }
                 }
             }
-            catch (Exception )
+            catch (Exception e)
             {
+                Console.WriteLine("Error: SetPropertiesBrowsable_except - " + e.Message);
             }
         }
         /// <summary>
@@ -121,9 +122,9 @@ namespace ScriptEditor
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                Console.WriteLine("Error: SetPropertiesBrowsable  - ");
+                Console.WriteLine("Error: SetPropertiesBrowsable_except - " + e.Message);
             }
         }
         /// <summary>

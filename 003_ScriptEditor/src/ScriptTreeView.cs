@@ -302,7 +302,7 @@ namespace ScriptEditor
                 // sibling, or cleared when there is none.
                 if (node.Level == 0 || (node.Level == 1 && node.Parent.Index == 0))
                     ModbusEditor.propertyGrid.SelectedObject = null;
-                else ModbusEditor.propertyGrid.SelectedObject = node.Index > 0 ? node.Parent.Nodes[node.Index - 1] : null;
+                else ModbusEditor.propertyGrid.SelectedObject = node.Index > 0 ? node.Parent.Nodes[node.Index - 1].Tag : null;
                 
                 switch (node.TreeNodeType)
                 {
@@ -507,7 +507,10 @@ namespace ScriptEditor
                     VariableNode vn = varTopNode.localNode.GetVarNode(cur_var_info);
                     if (vn != null)
                     {
-                        SelectedNode = vn;
+                        if (!cur_var_info.IsSubVar)
+                            SelectedNode = vn;
+                        else if (vn.GetSubNode(cur_var_info.SubVarName) is SubVariableNode svn)
+                            SelectedNode = svn;
                     }
                 }else
                 {
@@ -1090,10 +1093,10 @@ namespace ScriptEditor
             e.Graphics.FillRectangle(Brushes.White, fullLineRect);
             // Selected and focused nodes are drawn bold on light gray. The bold width is measured
             // so the highlight covers the wider text.
-            if (e.State == TreeNodeStates.Selected)
+            if ((e.State & TreeNodeStates.Selected) != 0)
             {
                 var lineRect = r;
-                lineRect.Width = (int)CreateGraphics().MeasureString(e.Node.Text, mFont2).Width + 1;
+                lineRect.Width = (int)e.Graphics.MeasureString(e.Node.Text, mFont2).Width + 1;
                 e.Graphics.FillRectangle(Brushes.LightGray, lineRect);
                 e.Graphics.DrawString(e.Node.Text, mFont2, Brushes.Black, lineRect);
             }
@@ -1102,7 +1105,7 @@ namespace ScriptEditor
                 if (e.State == TreeNodeStates.Focused)
                 {
                     var lineRect = r;
-                    lineRect.Width = (int)CreateGraphics().MeasureString(e.Node.Text, mFont2).Width + 1;
+                    lineRect.Width = (int)e.Graphics.MeasureString(e.Node.Text, mFont2).Width + 1;
                     e.Graphics.FillRectangle(Brushes.LightGray, lineRect);
                     e.Graphics.DrawString(e.Node.Text, mFont2, Brushes.Black, lineRect);
                 }
@@ -1315,7 +1318,9 @@ namespace ScriptEditor
                     if (vn.Nodes.Count == 0)
                     {
                         node.RemoveSubNode(svnVal.VariableName);
+                        node.varBase.RemoveSubData(svnVal.VariableName);
                         vn.TryAddSubNode(ref svn);
+                        vn.varBase.AddSubData(ref svnVal);
                     }
                     else
                     {
@@ -1333,18 +1338,22 @@ namespace ScriptEditor
                             else
                             {
                                 // A sub-variable moved to another variable gets a fresh ID or name
-                                // when its own clashes there. The node text is refreshed only when
-                                // the name changes.
+                                // from that variable when its own clashes there, and its data
+                                // moves with it to the same place. The node text is refreshed only
+                                // when the name changes.
                                 if (vn.AddressInvalid(svn.subVarBase.ID))
-                                    svnVal.ID = node.GetNewSubVarID();
+                                    svnVal.ID = vn.GetNewSubVarID();
                                 node.RemoveSubNode(svnVal.VariableName);
+                                node.varBase.RemoveSubData(svnVal.VariableName);
                                 if (vn.SubNameInvalid(svn.VarName))
                                 {
                                     svnVal.VariableName = vn.GetNewSubName();
-                                    svn.ID = svnVal.ID;
                                     svn.Text = svn.subVarBase.GetNodeText();
                                 }
+                                svn.ID = svnVal.ID;
                                 vn.TryAddSubNode(ref svn, t_i);
+                                vn.varBase.AddSubData(ref svnVal);
+                                vn.varBase.SwitchSubVarPos(svnVal.VariableName, node_svn.VarName);
                             }
 
                         }
@@ -1726,6 +1735,7 @@ namespace ScriptEditor
                 nodeHost.UpdatLPDic(ref lpds);
 
                 lpn.Tag = new_lpu;
+                lpu.Dispose();
                 ModbusEditor.propertyGrid.SelectedObject = new_lpu;
             }
         }

@@ -65,7 +65,7 @@ namespace ScriptEditor
         }
 
         [Browsable(true)]
-        [DefaultValue(32)]
+        [DefaultValue(typeof(UInt16), "1")]
         [GlobalizedCategory("Variable")]
         [PropertyOrder(2)]
         public UInt16 ByteCount
@@ -94,7 +94,7 @@ namespace ScriptEditor
             }
         }
         [Browsable(true)]
-        [DefaultValue(DisableEnableType.Disable)]
+        [DefaultValue(BoolType.No)]
         [GlobalizedCategory("Variable")]
         [PropertyOrder(14)]
         [TypeConverter(typeof(LocalizedEnumConverter))]
@@ -149,7 +149,7 @@ namespace ScriptEditor
             }
         }
         [Browsable(true)]
-        [DefaultValue(DisableEnableType.Disable)]
+        [DefaultValue(DisplayFormateType.Default)]
         [GlobalizedCategory("Variable")]
         [PropertyOrder(17)]
         [TypeConverter(typeof(LocalizedEnumConverter))]
@@ -213,7 +213,7 @@ namespace ScriptEditor
             }
         }
         [Browsable(true)]
-        [DefaultValue(DisableEnableType.Disable)]
+        [DefaultValue(BoolType.No)]
         [GlobalizedCategory("Variable")]
         [PropertyOrder(21)]
         [TypeConverter(typeof(LocalizedEnumConverter))]

@@ -315,6 +315,11 @@ namespace ScriptEditor
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                brush2.Dispose();
+                brush3.Dispose();
+            }
             base.Dispose(disposing);
         }
 

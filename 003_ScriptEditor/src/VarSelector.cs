@@ -57,13 +57,15 @@ namespace ScriptEditor
                 }
                 else
                 {
-                    VarSelectDialog dlg = new VarSelectDialog(value);
-                    if (dlg.ShowDialog() == DialogResult.OK)
+                    using (VarSelectDialog dlg = new VarSelectDialog(value))
                     {
-                        // The chosen entry is wrapped in a new VarInfo rather than returned
-                        // directly; cancelling the dialog falls through and keeps the old value.
-                        varInfo = new VarInfo(dlg.selectedVarInfo);
-                        return varInfo;
+                        if (dlg.ShowDialog() == DialogResult.OK)
+                        {
+                            // The chosen entry is wrapped in a new VarInfo rather than returned
+                            // directly; cancelling the dialog falls through and keeps the old value.
+                            varInfo = new VarInfo(dlg.selectedVarInfo);
+                            return varInfo;
+                        }
                     }
                 }
             }
