@@ -283,9 +283,9 @@ namespace ScriptEditor
 
         private void OnPortSlaveTreeViewDrawing(object sender, DrawTreeNodeEventArgs e)
         {
-            // This is an exact comparison, so a node whose state also carries flags such as
-            // Focused is drawn the default way.
-            if (e.State == TreeNodeStates.Selected)
+            // A selected node is drawn in the custom colours whatever other flags, such as
+            // Focused, its state carries.
+            if ((e.State & TreeNodeStates.Selected) != 0)
             {
                 e.Graphics.FillRectangle(brush3, e.Bounds);
                 e.Graphics.DrawString(e.Node.Text, portSlaveTreeView.Font, brush2, e.Bounds.Location);
@@ -298,7 +298,7 @@ namespace ScriptEditor
 
         private void OnVarNameTreeViewDrawing(object sender, DrawTreeNodeEventArgs e)
         {
-            if (e.State == TreeNodeStates.Selected)
+            if ((e.State & TreeNodeStates.Selected) != 0)
             {
                 e.Graphics.FillRectangle(brush3, e.Bounds);
                 e.Graphics.DrawString(e.Node.Text, varNameTreeView.Font, brush2, e.Bounds.Location);
