@@ -85,47 +85,43 @@ namespace ScriptEditor
         
         public XmlNode ToXmlNode(string typeName, ref XmlDocument xd)
         {
-            try
+            XmlElement xe = xd.CreateElement(typeName);
+            PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(this);
+
+            foreach (PropertyDescriptor pd in pdc)
             {
-                XmlElement xe = xd.CreateElement(typeName);
-                PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(this);
-
-                foreach (PropertyDescriptor pd in pdc)
+                if (pd != null && pd.Name is object)
                 {
-                    if (pd != null && pd.Name is object)
+                    DesignerSerializationVisibilityAttribute d = (DesignerSerializationVisibilityAttribute)pd.Attributes[typeof(DesignerSerializationVisibilityAttribute)];
+                    if (d.Visibility != DesignerSerializationVisibility.Hidden)
                     {
-                        DesignerSerializationVisibilityAttribute d = (DesignerSerializationVisibilityAttribute)pd.Attributes[typeof(DesignerSerializationVisibilityAttribute)];
-                        if (d.Visibility != DesignerSerializationVisibility.Hidden)
+                        XmlAttribute xa = xd.CreateAttribute(pd.Name);
+                        if (pd.PropertyType.IsEnum)
                         {
-                            XmlAttribute xa = xd.CreateAttribute(pd.Name);
-                            if (pd.PropertyType.IsEnum)
-                            {
-                                // Written as the integer value so that XmlToWidget can read it
-                                // back through Enum.Parse.
-                                xa.Value = ((int)pd.GetValue(this)).ToString();
-                            }
-                            else if (pd.PropertyType == typeof(Color))
-                                xa.Value = CommonFunctions.ColorToString((Color)pd.GetValue(this));
-                            else if (pd.PropertyType == typeof(Extension.VarInfo))
-                            {
-                                xa.Value = Extension.VarInfo.ConvertToStr((Extension.VarInfo)pd.GetValue(this));
-                            }
-                            else
-                            {
-                                // A null property value still gets an attribute, but with an empty
-                                // value.
-                                if (pd.GetValue(this) != null)
-                                    xa.Value = pd.GetValue(this).ToString() ?? "";
-                            }
-
-                            xe.Attributes.Append(xa);
+                            // Written as the integer value so that XmlToWidget can read it
+                            // back through Enum.Parse.
+                            xa.Value = ((int)pd.GetValue(this)).ToString();
                         }
+                        else if (pd.PropertyType == typeof(Color))
+                            xa.Value = CommonFunctions.ColorToString((Color)pd.GetValue(this));
+                        else if (pd.PropertyType == typeof(Extension.VarInfo))
+                        {
+                            xa.Value = Extension.VarInfo.ConvertToStr((Extension.VarInfo)pd.GetValue(this));
+                        }
+                        else
+                        {
+                            // A null property value still gets an attribute, but with an empty
+                            // value.
+                            if (pd.GetValue(this) != null)
+                                xa.Value = pd.GetValue(this).ToString() ?? "";
+                        }
+
+                        xe.Attributes.Append(xa);
                     }
                 }
-
-                return xe;
             }
-            catch (Exception) { throw; }
+
+            return xe;
         }
 
         public void CopyFrom(object origin)

@@ -474,14 +474,11 @@ namespace ScriptEditor
         public void SaveAsXmlNode(ref XmlNode parentNode, ref XmlDocument xd)
         {
             XmlNode varNode = ToXmlNode("VariableWidget", ref xd);
-            if (varNode != null)
+            foreach (string vn in subVarNames)
             {
-                foreach (string vn in subVarNames)
-                {
-                    varNode.AppendChild(subDatas[vn].ToXmlNode("SubVariableWidget", ref xd));
-                }
-                parentNode.AppendChild(varNode);
+                varNode.AppendChild(subDatas[vn].ToXmlNode("SubVariableWidget", ref xd));
             }
+            parentNode.AppendChild(varNode);
         }
 
         public void TryAddSubVarBind(string subVarName, int scr, int ctr)
