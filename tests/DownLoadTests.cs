@@ -48,7 +48,7 @@ namespace Suite.Tests
         DownLoadForm Start(params string[] args)
         {
             var form = new DownLoadForm(args);
-            UiHelper.Call(form, "Form1_Load", form, EventArgs.Empty);
+            UiHelper.Call(form, "DownLoad_Load", form, EventArgs.Empty);
             return form;
         }
 
@@ -74,7 +74,7 @@ namespace Suite.Tests
             var form = Start(project);
             UiHelper.Field<CheckBox>(form, "cbFormat").Checked = true;
             UiHelper.Field<RadioButton>(form, "rbKernel").Checked = true;
-            Assert.Empty(UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button2_Click", form, EventArgs.Empty)));
+            Assert.Empty(UiHelper.AnswerDialogs(() => UiHelper.Call(form, "btnCreatePkg_Click", form, EventArgs.Empty)));
             string content = Text(pkg);
             Assert.Contains("data0:bootloader.sys", content);
             Assert.Contains("kernel-image", content);
@@ -83,7 +83,7 @@ namespace Suite.Tests
 
             UiHelper.Field<CheckBox>(form, "cbFormat").Checked = false;
             UiHelper.Field<RadioButton>(form, "rbProjectAndKernel").Checked = true;
-            UiHelper.Call(form, "button2_Click", form, EventArgs.Empty);
+            UiHelper.Call(form, "btnCreatePkg_Click", form, EventArgs.Empty);
             content = Text(pkg);
             Assert.Contains("boot-image", content);
             Assert.Contains("kernel-image", content);
@@ -98,7 +98,7 @@ namespace Suite.Tests
             Assert.True(File.Exists(pkg));
             File.Delete("kproc.sys");
             UiHelper.Field<RadioButton>(form, "rbKernel").Checked = true;
-            var shown = UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button2_Click", form, EventArgs.Empty));
+            var shown = UiHelper.AnswerDialogs(() => UiHelper.Call(form, "btnCreatePkg_Click", form, EventArgs.Empty));
             Assert.Single(shown);
             Assert.False(File.Exists(pkg));
 
@@ -106,14 +106,14 @@ namespace Suite.Tests
             string own = Path.Combine(project, "own.pkg");
             File.WriteAllText(own, "own");
             var ofd = UiHelper.Field<OpenFileDialog>(form, "ofd");
-            UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button1_Click", form, EventArgs.Empty), d =>
+            UiHelper.AnswerDialogs(() => UiHelper.Call(form, "btnSelect_Click", form, EventArgs.Empty), d =>
             {
                 // Mono's file dialog: type the path and press Open.
                 UiHelper.Field<ComboBox>(ofd, "fileNameComboBox").Text = own;
                 UiHelper.Field<Button>(ofd, "openSaveButton").PerformClick();
             });
             Assert.Equal(own, UiHelper.Field<TextBox>(form, "tbPkgFile").Text);
-            UiHelper.AnswerDialogs(() => UiHelper.Call(form, "button2_Click", form, EventArgs.Empty));
+            UiHelper.AnswerDialogs(() => UiHelper.Call(form, "btnCreatePkg_Click", form, EventArgs.Empty));
             Assert.True(File.Exists(own));
         }
 

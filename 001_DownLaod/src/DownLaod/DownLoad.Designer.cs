@@ -223,7 +223,7 @@ namespace DownLaod
             this.btnSelect.TabIndex = 9;
             this.btnSelect.Text = "选择";
             this.btnSelect.UseVisualStyleBackColor = true;
-            this.btnSelect.Click += new System.EventHandler(this.button1_Click);
+            this.btnSelect.Click += new System.EventHandler(this.btnSelect_Click);
             // 
             // btnCreatePkg
             // 
@@ -233,7 +233,7 @@ namespace DownLaod
             this.btnCreatePkg.TabIndex = 10;
             this.btnCreatePkg.Text = "生成pkg";
             this.btnCreatePkg.UseVisualStyleBackColor = true;
-            this.btnCreatePkg.Click += new System.EventHandler(this.button2_Click);
+            this.btnCreatePkg.Click += new System.EventHandler(this.btnCreatePkg_Click);
             // 
             // cbFormat
             // 
@@ -266,7 +266,7 @@ namespace DownLaod
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "DownLoad";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.DownLoad_FormClosing);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.DownLoad_Load);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.groupBox2.ResumeLayout(false);

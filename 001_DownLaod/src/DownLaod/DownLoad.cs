@@ -116,7 +116,7 @@ namespace DownLaod
                 MessageBox.Show(ex.Message);
             }
         }
-        private void Form1_Load(object sender, EventArgs e)
+        private void DownLoad_Load(object sender, EventArgs e)
         {
             bool bRunFlag;
             // bRunFlag is false when another running copy already created this named mutex, and
@@ -555,14 +555,14 @@ namespace DownLaod
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void button1_Click(object sender, EventArgs e)
+        private void btnSelect_Click(object sender, EventArgs e)
         {
             ofd.InitialDirectory = Application.StartupPath;
             ofd.Filter = "pkg文件|*.pkg";
             if (ofd.ShowDialog() == DialogResult.OK)
             {
-                // The chosen file replaces the default for both download paths until button2 next
-                // builds a package.
+                // The chosen file replaces the default for both download paths until btnCreatePkg
+                // next builds a package.
                 PKGFileName = ofd.FileName;
                 tbPkgFile.Text = PKGFileName;
             }
@@ -572,7 +572,7 @@ namespace DownLaod
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void button2_Click(object sender, EventArgs e)
+        private void btnCreatePkg_Click(object sender, EventArgs e)
         {
             if (createPkg(Application.StartupPath))
             {
