@@ -131,7 +131,7 @@ namespace Suite.Tests
         DownLoadForm StartDownload(string port)
         {
             var form = Start(project);
-            UiHelper.Call(form, "btnComBrush_Click", form, EventArgs.Empty);
+            UiHelper.Call(form, "btnComRefresh_Click", form, EventArgs.Empty);
             var ports = UiHelper.Field<ComboBox>(form, "cbComport");
             Assert.Contains(port, ports.Items.Cast<string>());
             ports.SelectedItem = port;

@@ -38,7 +38,7 @@ namespace DownLaod
             this.rbProject = new System.Windows.Forms.RadioButton();
             this.groupBox2 = new System.Windows.Forms.GroupBox();
             this.UpLabel = new System.Windows.Forms.Label();
-            this.btnComBrush = new System.Windows.Forms.Button();
+            this.btnComRefresh = new System.Windows.Forms.Button();
             this.upgradeProgressBar = new System.Windows.Forms.ProgressBar();
             this.ComportLabel = new System.Windows.Forms.Label();
             this.cbComport = new System.Windows.Forms.ComboBox();
@@ -124,7 +124,7 @@ namespace DownLaod
             // groupBox2
             // 
             this.groupBox2.Controls.Add(this.UpLabel);
-            this.groupBox2.Controls.Add(this.btnComBrush);
+            this.groupBox2.Controls.Add(this.btnComRefresh);
             this.groupBox2.Controls.Add(this.upgradeProgressBar);
             this.groupBox2.Controls.Add(this.ComportLabel);
             this.groupBox2.Controls.Add(this.cbComport);
@@ -145,15 +145,15 @@ namespace DownLaod
             this.UpLabel.TabIndex = 6;
             this.UpLabel.Text = "ready";
             // 
-            // btnComBrush
+            // btnComRefresh
             // 
-            this.btnComBrush.Location = new System.Drawing.Point(148, 22);
-            this.btnComBrush.Name = "btnComBrush";
-            this.btnComBrush.Size = new System.Drawing.Size(56, 23);
-            this.btnComBrush.TabIndex = 6;
-            this.btnComBrush.Text = "刷新";
-            this.btnComBrush.UseVisualStyleBackColor = true;
-            this.btnComBrush.Click += new System.EventHandler(this.btnComBrush_Click);
+            this.btnComRefresh.Location = new System.Drawing.Point(148, 22);
+            this.btnComRefresh.Name = "btnComRefresh";
+            this.btnComRefresh.Size = new System.Drawing.Size(56, 23);
+            this.btnComRefresh.TabIndex = 6;
+            this.btnComRefresh.Text = "刷新";
+            this.btnComRefresh.UseVisualStyleBackColor = true;
+            this.btnComRefresh.Click += new System.EventHandler(this.btnComRefresh_Click);
             // 
             // upgradeProgressBar
             // 
@@ -278,7 +278,7 @@ namespace DownLaod
 
         #endregion
 
-        private System.Windows.Forms.Button btnComBrush;
+        private System.Windows.Forms.Button btnComRefresh;
         private System.Windows.Forms.Label ComportLabel;
         private System.Windows.Forms.ProgressBar upgradeProgressBar;
         private System.Windows.Forms.Button upgradeButton;

@@ -45,7 +45,7 @@ namespace DownLaod
         /// <summary>
         /// Held for the life of the form, so later copies find it.
         /// </summary>
-        private System.Threading.Mutex my;
+        private System.Threading.Mutex singleInstanceMutex;
 
         public DownLoad(string[] args)
         {
@@ -121,9 +121,9 @@ namespace DownLaod
             bool bRunFlag;
             // bRunFlag is false when another running copy already created this named mutex, and
             // this copy then closes.
-            my= new System.Threading.Mutex(true, "仅一次", out bRunFlag);
+            singleInstanceMutex = new System.Threading.Mutex(true, "仅一次", out bRunFlag);
             if (bRunFlag)
-                my.ReleaseMutex();
+                singleInstanceMutex.ReleaseMutex();
             else
             {
                 Close();
@@ -419,7 +419,7 @@ namespace DownLaod
                 Application.Exit();
             }
         }
-        private void btnComBrush_Click(object sender, EventArgs e)
+        private void btnComRefresh_Click(object sender, EventArgs e)
         {
             getComPort();
         }
