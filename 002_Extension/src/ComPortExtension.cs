@@ -181,18 +181,18 @@ namespace Extension
                 {
                     if (strArray[1].Length > 0)
                     {
-                        foreach (SerialPortType var in Enum.GetValues(typeof(SerialPortType)))
+                        foreach (SerialPortType type in Enum.GetValues(typeof(SerialPortType)))
                         {
-                            if (var.ToString() == strArray[1])
+                            if (type.ToString() == strArray[1])
                             {
-                                this.PortType = var;
-                                switch (var)
+                                this.PortType = type;
+                                switch (type)
                                 {
                                     case SerialPortType.RS232:
                                     case SerialPortType.RS485:
                                         // A null portName throws here; only the empty-string case
                                         // is handled.
-                                        this.serInfo = new SerialPortInfo(var, (portName.Length > 0 ? portName : ""), protocalIndex);
+                                        this.serInfo = new SerialPortInfo(type, (portName.Length > 0 ? portName : ""), protocalIndex);
                                         this.items_RS = new PortItems_RS(this.PortLabel, ref this.serInfo);
                                         break;
                                     case SerialPortType.CAN:

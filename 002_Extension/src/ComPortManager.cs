@@ -348,7 +348,7 @@ namespace Extension {
                 }
                 i++;
             }
-            var keyList = select.Keys.ToList<int>(); ;
+            var keyList = select.Keys.ToList<int>();
             int lastIndex = keyList.Count - 1;
             for (int j = 0; j <= lastIndex; j++) {
                 i = keyList[j];
@@ -523,11 +523,11 @@ namespace Extension {
         /// </summary>
         public static string GetPortsLabel() {
             var stringBuilder = new StringBuilder(60);
-            int num2 = portLib.Count - 1;
-            for (int j = 0; j < num2; j++) {
+            int lastIndex = portLib.Count - 1;
+            for (int j = 0; j < lastIndex; j++) {
                 stringBuilder.Append(portLib[j].PortLabel).Append("_");
             }
-            stringBuilder.Append(portLib[num2].PortLabel);
+            stringBuilder.Append(portLib[lastIndex].PortLabel);
             return stringBuilder.ToString();
         }
 
@@ -573,7 +573,7 @@ namespace Extension {
             var str = "";
             foreach (ComPortItem item in portLib) {
                 if (str.Length > 0) {
-                    str = str + ("_" + item.GetPortInfoStr());
+                    str += "_" + item.GetPortInfoStr();
                 } else {
                     str += item.GetPortInfoStr();
                 }

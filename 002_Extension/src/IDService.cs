@@ -62,9 +62,9 @@ namespace Extension
             {
                 if (this.id_lib[id] == 1) getList.Add(id);
             }
-            foreach (UInt16 var in this.id_lib_ex)
+            foreach (UInt16 id in this.id_lib_ex)
             {
-                getList.Add(var);
+                getList.Add(id);
             }
             getList.Sort();
             return getList;
@@ -176,9 +176,9 @@ namespace Extension
         {
             // Releases every listed ID rather than rebuilding the table. Each value is cast to
             // ushort, so 65536 becomes 0 and -1 becomes 65535.
-            foreach (int var in list)
+            foreach (int id in list)
             {
-                this.PushID((ushort)var);
+                this.PushID((ushort)id);
             }
         }
         //  指定数量重分配ID查找结构
