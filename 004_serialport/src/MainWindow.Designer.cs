@@ -22,7 +22,7 @@ namespace serialport
 		private Record mRecord;
 		private HistoryGraph mHistoryGraph;
 		private CircleProgress mCircleProgress;
-		private RotateControl mRoateControl;
+		private RotateControl mRotateControl;
 		private ShowHideControl mShowHideControl;
 		private EnableDisableControl mEnableDisableControl;
 		private SystemKeyborad mSystemKeyborad;
@@ -55,8 +55,8 @@ namespace serialport
 		private System.ComponentModel.IContainer components;
 		private TreeView item_treeView;
 		private SplitContainer splitContainer1;
-		private readonly Brush brush = new SolidBrush(Color.FromArgb(0, 122, 204));
-		private readonly Brush brush2 = new SolidBrush(Color.White);
+		private readonly Brush selectedBackBrush = new SolidBrush(Color.FromArgb(0, 122, 204));
+		private readonly Brush selectedTextBrush = new SolidBrush(Color.White);
 		private readonly Font mFont = new Font("微软雅黑", 10.5f);
 		private readonly StringFormat sf = new StringFormat
 		{
@@ -106,8 +106,8 @@ namespace serialport
 		{
 			if ((e.State & TreeNodeStates.Selected) != 0)
 			{
-				e.Graphics.FillRectangle(brush, e.Bounds);
-				e.Graphics.DrawString(e.Node.Text, mFont, brush2, (RectangleF)e.Bounds, sf);
+				e.Graphics.FillRectangle(selectedBackBrush, e.Bounds);
+				e.Graphics.DrawString(e.Node.Text, mFont, selectedTextBrush, e.Bounds, sf);
 			}
 			else
 				e.DrawDefault = true;
@@ -122,10 +122,10 @@ namespace serialport
 			{
 				cmd_window = new CommandWindow();
 				cmd_window.switch_port_status2 += TrySwitchPortStatus;
-				cmd_window.FormClosed += new FormClosedEventHandler((object e, FormClosedEventArgs p) =>
+				cmd_window.FormClosed += (sender, e) =>
 				{
 					cmd_window = null;
-				});
+				};
 			}
 			if (show_flag)
 			{
@@ -243,7 +243,7 @@ namespace serialport
 		}
 
         #region 选中TreeView
-        private void treeView1_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
+        private void item_treeView_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
 			On_node_select(e.Node);
 		}
@@ -320,13 +320,13 @@ namespace serialport
 			}
 			else if (level == 1)
 			{
-				int index2 = node.Parent.Index;
-				if (index2 == 0)
+				int parentIndex = node.Parent.Index;
+				if (parentIndex == 0)
 				{
 					ShowPageItem(mInstruction);
 					return;
 				}
-				if (index2 == 2)
+				if (parentIndex == 2)
 				{
 					switch (index)
 					{
@@ -438,11 +438,11 @@ namespace serialport
 							ShowPageItem(mCircleProgress);
 							return;
 						case 15:
-							if (mRoateControl == null)
+							if (mRotateControl == null)
 							{
-								mRoateControl = new RotateControl();
+								mRotateControl = new RotateControl();
 							}
-							ShowPageItem(mRoateControl);
+							ShowPageItem(mRotateControl);
 							return;
 						case 16:
 							if (mShowHideControl == null)
@@ -502,7 +502,7 @@ namespace serialport
 							return;
 					}
 				}
-				else if (index2 == 3)
+				else if (parentIndex == 3)
 				{
 					switch (index)
 					{
@@ -566,7 +566,7 @@ namespace serialport
 							return;
 					}
 				}
-				else if (index2 == 4)
+				else if (parentIndex == 4)
 				{
 					switch (index)
 					{
@@ -595,7 +595,7 @@ namespace serialport
 							return;
 					}
 				}
-				else if (index2 == 5)
+				else if (parentIndex == 5)
 				{
 					switch (index)
 					{
@@ -847,7 +847,7 @@ namespace serialport
             treeNode44});
             this.item_treeView.Size = new System.Drawing.Size(185, 770);
             this.item_treeView.TabIndex = 0;
-            this.item_treeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeView1_AfterSelect);
+            this.item_treeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.item_treeView_AfterSelect);
             // 
             // splitContainer1
             // 
