@@ -138,7 +138,7 @@ namespace serialport
             else
             {
                 // An empty address is encoded as 0.
-                mInstruction.AppendUintByte((UInt32)0);
+                mInstruction.AppendUintByte(0);
             }
 
             //获取写入数据
@@ -183,7 +183,7 @@ namespace serialport
                     else
                     {
                         // An empty token, as from empty text, is encoded as a 0 byte.
-                        mInstruction.AppendOneByte((Byte)0);
+                        mInstruction.AppendOneByte(0);
                     }
                 }
 
@@ -301,7 +301,7 @@ namespace serialport
             }
             else
             {
-                mInstruction.AppendUintByte((UInt32)0);
+                mInstruction.AppendUintByte(0);
             }
 
             //长度值

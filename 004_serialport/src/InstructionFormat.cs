@@ -58,8 +58,7 @@ namespace serialport
             string str = "";
             foreach (byte TempByte in args)
             {
-                string tempS = "";
-                tempS = TempByte.ToString("X");
+                string tempS = TempByte.ToString("X");
                 if (tempS.Length < 2)
                     str += "0";
                 str += tempS + " ";
@@ -234,7 +233,7 @@ namespace serialport
             DateTimeDay = (byte)(SpecifedTime.Day / 10 * 16 + SpecifedTime.Day % 10);
             // Day of week is stored as 0..6 with Sunday as 0. It is not BCD, which is harmless
             // because every value is below 10.
-            DateTimeOfWeek = (byte)((int)SpecifedTime.DayOfWeek);
+            DateTimeOfWeek = (byte)SpecifedTime.DayOfWeek;
             DateTimeMonth = (byte)(SpecifedTime.Month / 10 * 16 + SpecifedTime.Month % 10);
             DateTimeYear = (byte)(TempYear / 10 * 16 + TempYear % 10);
 

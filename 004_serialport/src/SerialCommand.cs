@@ -52,12 +52,10 @@ namespace serialport
                 int length = buf.Length;
                 if (length > 0)
                 {
-                    int i = 0;
                     StringBuilder strBulider = new StringBuilder(length); 
                     for (int n = 0; n < length; n++)
                     {
-                        strBulider.Append((i > 0 ? " " : "") + buf[n].ToString("X2"));
-                        i++;
+                        strBulider.Append((n > 0 ? " " : "") + buf[n].ToString("X2"));
                     }
                     string strRec = strBulider.ToString();
 
@@ -156,25 +154,25 @@ namespace serialport
                 buf[buf_num++] = instructionForm.FrameHead;
                 if (InstructionFormat.checkRs485Address)
                 {
-                    foreach (byte Line in InstructionFormat.Rs485Address)
+                    foreach (byte b in InstructionFormat.Rs485Address)
                     {
-                        buf[buf_num++] = Line;
+                        buf[buf_num++] = b;
                     }
                 }
-                foreach (byte Line in instructionForm.Instruction)
+                foreach (byte b in instructionForm.Instruction)
                 {
-                    buf[buf_num++] = Line;
+                    buf[buf_num++] = b;
                 }
                 if (InstructionFormat.checkCrc16Parity)
                 {
-                    foreach (byte Line in instructionForm.Crc16Parity)
+                    foreach (byte b in instructionForm.Crc16Parity)
                     {
-                        buf[buf_num++] = Line;
+                        buf[buf_num++] = b;
                     }
                 }
-                foreach (byte Line in instructionForm.FrameTail)
+                foreach (byte b in instructionForm.FrameTail)
                 {
-                    buf[buf_num++] = Line;
+                    buf[buf_num++] = b;
                 }
             }
 
