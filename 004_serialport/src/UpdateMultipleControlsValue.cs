@@ -17,7 +17,7 @@ namespace serialport
         private Label label7;
         private Label label6;
         private Label label5;
-        private DataGridViewTextBoxColumn send;
+        private DataGridViewTextBoxColumn ControlId;
         private DataGridViewTextBoxColumn Value;
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace serialport
             this.label7 = new System.Windows.Forms.Label();
             this.label6 = new System.Windows.Forms.Label();
             this.label5 = new System.Windows.Forms.Label();
-            this.send = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.ControlId = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.Value = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.groupBox2.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.updateDataGridView)).BeginInit();
@@ -213,7 +213,7 @@ namespace serialport
             this.updateDataGridView.AllowUserToAddRows = false;
             this.updateDataGridView.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.updateDataGridView.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
-            this.send,
+            this.ControlId,
             this.Value});
             this.updateDataGridView.Location = new System.Drawing.Point(31, 50);
             this.updateDataGridView.Name = "updateDataGridView";
@@ -290,13 +290,13 @@ namespace serialport
             this.label5.TabIndex = 2;
             this.label5.Text = "画面ID";
             // 
-            // send
+            // ControlId
             // 
-            this.send.HeaderText = "控件ID";
-            this.send.Name = "send";
-            this.send.Resizable = System.Windows.Forms.DataGridViewTriState.True;
-            this.send.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
-            this.send.Width = 80;
+            this.ControlId.HeaderText = "控件ID";
+            this.ControlId.Name = "ControlId";
+            this.ControlId.Resizable = System.Windows.Forms.DataGridViewTriState.True;
+            this.ControlId.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
+            this.ControlId.Width = 80;
             // 
             // Value
             // 
