@@ -581,22 +581,22 @@ namespace ScriptEditor
                     slavesMapsList.Add(portMaps);
                 }
 
-                foreach (var item in portSlaveVarCats)
+                foreach (var portEntry in portSlaveVarCats)
                 {
                     // The file stores ports as key-1. Local variables use -1, so they stay apart
                     // from port 1, which becomes 0.
-                    PortLocateMaps portMaps = new PortLocateMaps(item.Key - 1, item.Value.Count, currentVarOffset);
+                    PortLocateMaps portMaps = new PortLocateMaps(portEntry.Key - 1, portEntry.Value.Count, currentVarOffset);
 
-                    foreach (var item2 in item.Value)
+                    foreach (var slaveEntry in portEntry.Value)
                     {
                         structOffset = 0;
                         for (i = 0; i < 4; i++)
                         {
                             // The counting pass and the writing pass skip the same null slots. If
                             // they diverge, the header offset no longer matches the data.
-                            if (item2.Value[i] == null) continue;
+                            if (slaveEntry.Value[i] == null) continue;
 
-                            List<VariableData> vddsList = portSlaveVarCats[item.Key][item2.Key][i];
+                            List<VariableData> vddsList = portSlaveVarCats[portEntry.Key][slaveEntry.Key][i];
                             structOffset += (ushort)vddsList.Count;
 
                             foreach (VariableData vds in vddsList)
@@ -606,12 +606,12 @@ namespace ScriptEditor
                         }
                         slaveHeaderOffset = structOffset * structSize;
 
-                        SlaveLocateMaps slaveMaps = new SlaveLocateMaps(item2.Key, ref currentVarOffset);
+                        SlaveLocateMaps slaveMaps = new SlaveLocateMaps(slaveEntry.Key, ref currentVarOffset);
                         for (i = 0; i < 4; i++)
                         {
-                            if (item2.Value[i] == null) continue;
+                            if (slaveEntry.Value[i] == null) continue;
 
-                            List<VariableData> vddsList = portSlaveVarCats[item.Key][item2.Key][i];
+                            List<VariableData> vddsList = portSlaveVarCats[portEntry.Key][slaveEntry.Key][i];
                             for (j = 0; j < vddsList.Count; j++)
                             {
                                 VariableData vds = vddsList[j];
@@ -1055,19 +1055,19 @@ namespace ScriptEditor
                 }
             }
 
-            foreach (var item in portSlaveVarCats)
+            foreach (var portEntry in portSlaveVarCats)
             {
-                foreach (var item2 in item.Value)
+                foreach (var slaveEntry in portEntry.Value)
                 {
                     for (int index3 = 0; index3 < 4; index3++)
                     {
-                        if (item2.Value[index3] == null) continue;
-                        List<VariableData> vds = portSlaveVarCats[item.Key][item2.Key][index3];
+                        if (slaveEntry.Value[index3] == null) continue;
+                        List<VariableData> vds = portSlaveVarCats[portEntry.Key][slaveEntry.Key][index3];
 
                         for (int index2 = 0; index2 < vds.Count; index2++)
                         {
                             VariableData vd = vds[index2];
-                            vd.UpdateVarLocates(item.Key, item2.Key, index2, ref index);
+                            vd.UpdateVarLocates(portEntry.Key, slaveEntry.Key, index2, ref index);
                         }
                     }
                 }
@@ -1082,13 +1082,13 @@ namespace ScriptEditor
         {
             if (vi.Port == 0)
             {
-                foreach (List<VariableData> item2 in localVarCats)
+                foreach (List<VariableData> varCat in localVarCats)
                 {
-                    foreach (var item in item2)
+                    foreach (var vd in varCat)
                     {
-                        if (item.VariableName == vi.VarName)
+                        if (vd.VariableName == vi.VarName)
                         {
-                            if (vi.IsSubVar) return item.Contais(vi.SubVarName);
+                            if (vi.IsSubVar) return vd.Contais(vi.SubVarName);
                             else return true;
                         }
                     }
@@ -1183,15 +1183,15 @@ namespace ScriptEditor
         {
             formatType = FormatType.Short;
             signed = true;
-            foreach (var item in portSlaveVarCats)
+            foreach (var portEntry in portSlaveVarCats)
             {
-                foreach (var item2 in item.Value)
+                foreach (var slaveEntry in portEntry.Value)
                 {
                     for (int i = 0; i < 4; i++)
                     {
-                        if (item2.Value[i] == null) continue;
+                        if (slaveEntry.Value[i] == null) continue;
 
-                        foreach (var vd in item2.Value[i])
+                        foreach (var vd in slaveEntry.Value[i])
                         {
                             if (vd.VariableName == vi.VarName)
                             {
@@ -1327,15 +1327,15 @@ namespace ScriptEditor
         /// </summary>
         public void TryAddVars(ref Dictionary<ushort, Dictionary<ushort, Dictionary<string, VariableData>>> dict)
         {
-            foreach (var vds in dict)
+            foreach (var portEntry in dict)
             {
-                if (!var_data_dic.ContainsKey(vds.Key)) var_data_dic.Add(vds.Key, new Dictionary<ushort, Dictionary<string, VariableData>>());
-                foreach (var item in vds.Value)
+                if (!var_data_dic.ContainsKey(portEntry.Key)) var_data_dic.Add(portEntry.Key, new Dictionary<ushort, Dictionary<string, VariableData>>());
+                foreach (var slaveEntry in portEntry.Value)
                 {
-                    if (!var_data_dic[vds.Key].ContainsKey(item.Key)) var_data_dic[vds.Key].Add(item.Key, new Dictionary<string, VariableData>());
-                    foreach (var item2 in item.Value)
+                    if (!var_data_dic[portEntry.Key].ContainsKey(slaveEntry.Key)) var_data_dic[portEntry.Key].Add(slaveEntry.Key, new Dictionary<string, VariableData>());
+                    foreach (var varEntry in slaveEntry.Value)
                     {
-                        var_data_dic[vds.Key][item.Key].Add(item2.Key, item2.Value);
+                        var_data_dic[portEntry.Key][slaveEntry.Key].Add(varEntry.Key, varEntry.Value);
                     }
                 }
             }
@@ -1676,31 +1676,31 @@ namespace ScriptEditor
                 }
                 parentNode.AppendChild(localWidgetsXmlNode);
 
-                foreach (var item in var_data_dic)
+                foreach (var portEntry in var_data_dic)
                 {
                     XmlNode protNode;
-                    if (port_data_dic.ContainsKey(item.Key))
-                        protNode = port_data_dic[item.Key].ToXmlNode("protocolWidget", ref xd);
+                    if (port_data_dic.ContainsKey(portEntry.Key))
+                        protNode = port_data_dic[portEntry.Key].ToXmlNode("protocolWidget", ref xd);
                     else
                     {
                         XmlAttribute attrPid = xd.CreateAttribute("PortID");
-                        attrPid.Value = item.Key.ToString();
+                        attrPid.Value = portEntry.Key.ToString();
                         protNode = xd.CreateElement("protocolWidget");
                         protNode.Attributes.Append(attrPid);
                     }
 
                     parentNode.AppendChild(protNode);
 
-                    foreach (var item2 in item.Value)
+                    foreach (var slaveEntry in portEntry.Value)
                     {
                         XmlAttribute attrSid = xd.CreateAttribute("slaveID");
-                        attrSid.Value = item2.Key.ToString();
+                        attrSid.Value = slaveEntry.Key.ToString();
                         XmlNode slaveNode = xd.CreateElement("slaveWidget");
                         slaveNode.Attributes.Append(attrSid);
 
-                        foreach (var item3 in item2.Value)
+                        foreach (var varEntry in slaveEntry.Value)
                         {
-                            item3.Value.SaveAsXmlNode(ref slaveNode, ref xd);
+                            varEntry.Value.SaveAsXmlNode(ref slaveNode, ref xd);
                         }
 
                         protNode.AppendChild(slaveNode);
@@ -1712,9 +1712,9 @@ namespace ScriptEditor
 
         public void WiretXmlNode_instructs(XmlNode parentNode, ref XmlDocument xd)
         {
-            foreach (var item2 in lp_data_dic)
+            foreach (var lp in lp_data_dic)
             {
-                parentNode.AppendChild(item2.Value.ToXmlNode("LogicProcessWidget", ref xd));
+                parentNode.AppendChild(lp.Value.ToXmlNode("LogicProcessWidget", ref xd));
             }
         }
 
@@ -1782,15 +1782,15 @@ namespace ScriptEditor
                     }
                 }
 
-                foreach (var item in var_data_dic)
+                foreach (var portEntry in var_data_dic)
                 {
-                    foreach (var item2 in item.Value)
+                    foreach (var slaveEntry in portEntry.Value)
                     {
-                        if (item2.Value.ContainsKey(temp_vi.VarName))
+                        if (slaveEntry.Value.ContainsKey(temp_vi.VarName))
                         {
-                            dest_vi.Port = item.Key;
-                            dest_vi.Slave = item2.Key;
-                            if (temp_vi.IsSubVar && item2.Value[temp_vi.VarName].ContainsSubVar(temp_vi.SubVarName)) dest_vi.IsSubVar = true;
+                            dest_vi.Port = portEntry.Key;
+                            dest_vi.Slave = slaveEntry.Key;
+                            if (temp_vi.IsSubVar && slaveEntry.Value[temp_vi.VarName].ContainsSubVar(temp_vi.SubVarName)) dest_vi.IsSubVar = true;
                             else
                             {
                                 dest_vi.SubVarName = "";
@@ -1880,14 +1880,14 @@ namespace ScriptEditor
                 }
 
                 bool located = false;
-                foreach (var item in var_data_dic)
+                foreach (var portEntry in var_data_dic)
                 {
-                    foreach (var item2 in item.Value)
+                    foreach (var slaveEntry in portEntry.Value)
                     {
-                        if (item2.Value.ContainsKey(varName))
+                        if (slaveEntry.Value.ContainsKey(varName))
                         {
-                            port = item.Key;
-                            slave = item2.Key;
+                            port = portEntry.Key;
+                            slave = slaveEntry.Key;
                             located = true;
                             break;
                         }
@@ -1953,14 +1953,14 @@ namespace ScriptEditor
                 {
                     _lp.CheckScrBindByVarInfo(out Dictionary<Extension.VarInfo, List<Extension.VarInfo>> incAddBinds, out List<Extension.BindScrVarInfo> incNewBinds);
 
-                    foreach (var item3 in incAddBinds)
+                    foreach (var bind in incAddBinds)
                     {
-                        AddScrBind(item3.Key, item3.Value);
+                        AddScrBind(bind.Key, bind.Value);
                     }
 
-                    foreach (var item3 in incNewBinds)
+                    foreach (var bind in incNewBinds)
                     {
-                        AddScrBind(item3);
+                        AddScrBind(bind);
                     }
                 }
             }
@@ -2033,18 +2033,18 @@ namespace ScriptEditor
             }
             else
             {
-                foreach (var item in var_data_dic)
+                foreach (var portEntry in var_data_dic)
                 {
-                    foreach (var item2 in item.Value)
+                    foreach (var slaveEntry in portEntry.Value)
                     {
-                        if (item2.Value.ContainsKey(vi.VarName))
+                        if (slaveEntry.Value.ContainsKey(vi.VarName))
                         {
-                            if (!item2.Value[vi.VarName].Contais(vi.SubVarName))
+                            if (!slaveEntry.Value[vi.VarName].Contais(vi.SubVarName))
                             {
                                 vi.IsSubVar = false; vi.SubVarName = "";
                             }
-                            vi.Port = item.Key;
-                            vi.Slave = item2.Key;
+                            vi.Port = portEntry.Key;
+                            vi.Slave = slaveEntry.Key;
 
                             return;
                         }
@@ -2342,9 +2342,9 @@ namespace ScriptEditor
                     inids = var_data_dic[id].Keys.ToList();
                     inids.Sort();
 
-                    foreach (var item2 in inids)
+                    foreach (var slaveId in inids)
                     {
-                        new_vards_dic[id].Add(item2, var_data_dic[id][item2].OrderBy(o => o.Value.VarTypeIndex)
+                        new_vards_dic[id].Add(slaveId, var_data_dic[id][slaveId].OrderBy(o => o.Value.VarTypeIndex)
                         .ThenBy(o => o.Value.VariableAddress).ToDictionary(o => o.Key, o => o.Value));
                     }
                 }
