@@ -27,9 +27,9 @@ namespace ScriptEditor
         private System.Windows.Forms.Button btn_OK;
         private System.Windows.Forms.Button btn_Cancel;
         private System.Windows.Forms.Label slect_tip;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button btn_ClearSelected;
         private System.Windows.Forms.TreeView portSlaveTreeView;
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Button btn_ClearAndExit;
         private System.Windows.Forms.TreeView varNameTreeView;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.GroupBox groupBox1;
@@ -330,11 +330,11 @@ namespace ScriptEditor
             this.btn_OK = new System.Windows.Forms.Button();
             this.btn_Cancel = new System.Windows.Forms.Button();
             this.slect_tip = new System.Windows.Forms.Label();
-            this.button1 = new System.Windows.Forms.Button();
+            this.btn_ClearSelected = new System.Windows.Forms.Button();
             this.portSlaveTreeView = new System.Windows.Forms.TreeView();
             this.varNameTreeView = new System.Windows.Forms.TreeView();
             this.label1 = new System.Windows.Forms.Label();
-            this.button2 = new System.Windows.Forms.Button();
+            this.btn_ClearAndExit = new System.Windows.Forms.Button();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.select_var = new System.Windows.Forms.Label();
             this.groupBox1.SuspendLayout();
@@ -392,16 +392,16 @@ namespace ScriptEditor
             this.slect_tip.TabIndex = 8;
             this.slect_tip.Text = "当前选中的变量：";
             // 
-            // button1
+            // btn_ClearSelected
             // 
-            this.button1.Font = new System.Drawing.Font("微软雅黑", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            this.button1.Location = new System.Drawing.Point(489, 65);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(98, 54);
-            this.button1.TabIndex = 9;
-            this.button1.Text = "清空选中";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.OnCleatCurrentVarText);
+            this.btn_ClearSelected.Font = new System.Drawing.Font("微软雅黑", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+            this.btn_ClearSelected.Location = new System.Drawing.Point(489, 65);
+            this.btn_ClearSelected.Name = "btn_ClearSelected";
+            this.btn_ClearSelected.Size = new System.Drawing.Size(98, 54);
+            this.btn_ClearSelected.TabIndex = 9;
+            this.btn_ClearSelected.Text = "清空选中";
+            this.btn_ClearSelected.UseVisualStyleBackColor = true;
+            this.btn_ClearSelected.Click += new System.EventHandler(this.OnCleatCurrentVarText);
             // 
             // portSlaveTreeView
             // 
@@ -436,16 +436,16 @@ namespace ScriptEditor
             this.label1.TabIndex = 11;
             this.label1.Text = ">>";
             // 
-            // button2
+            // btn_ClearAndExit
             // 
-            this.button2.Font = new System.Drawing.Font("微软雅黑", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            this.button2.Location = new System.Drawing.Point(489, 123);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(98, 54);
-            this.button2.TabIndex = 14;
-            this.button2.Text = "清空并退出";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.OnClearAndExit);
+            this.btn_ClearAndExit.Font = new System.Drawing.Font("微软雅黑", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+            this.btn_ClearAndExit.Location = new System.Drawing.Point(489, 123);
+            this.btn_ClearAndExit.Name = "btn_ClearAndExit";
+            this.btn_ClearAndExit.Size = new System.Drawing.Size(98, 54);
+            this.btn_ClearAndExit.TabIndex = 14;
+            this.btn_ClearAndExit.Text = "清空并退出";
+            this.btn_ClearAndExit.UseVisualStyleBackColor = true;
+            this.btn_ClearAndExit.Click += new System.EventHandler(this.OnClearAndExit);
             // 
             // groupBox1
             // 
@@ -482,9 +482,9 @@ namespace ScriptEditor
             this.ClientSize = new System.Drawing.Size(590, 441);
             this.Controls.Add(this.select_var);
             this.Controls.Add(this.groupBox1);
-            this.Controls.Add(this.button2);
+            this.Controls.Add(this.btn_ClearAndExit);
             this.Controls.Add(this.slect_tip);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btn_ClearSelected);
             this.Controls.Add(this.btn_OK);
             this.Controls.Add(this.btn_Cancel);
             this.DoubleBuffered = true;
