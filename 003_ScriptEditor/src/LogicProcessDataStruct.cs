@@ -280,8 +280,7 @@ namespace ScriptEditor
                         cond2Str = condStr + " [Changed] " + par_cond + ")";
                         break;
                 }
-                string output = $", [{usageType}{MTargetLabel}]" + cond2Str;
-                return output;
+                return $", [{usageType}{MTargetLabel}]" + cond2Str;
             }
             else
             {
