@@ -12,9 +12,9 @@ namespace ScriptEditor
     /// </summary>
     public class VarSelectDialog : Form
     {
-        private readonly Brush brush2 = new SolidBrush(Color.White);
+        private readonly Brush selectedTextBrush = new SolidBrush(Color.White);
 
-        private readonly Brush brush3 = new SolidBrush(Color.DeepSkyBlue);
+        private readonly Brush selectedBackBrush = new SolidBrush(Color.DeepSkyBlue);
 
         private System.ComponentModel.IContainer components = null;
 
@@ -287,8 +287,8 @@ namespace ScriptEditor
             // Focused, its state carries.
             if ((e.State & TreeNodeStates.Selected) != 0)
             {
-                e.Graphics.FillRectangle(brush3, e.Bounds);
-                e.Graphics.DrawString(e.Node.Text, portSlaveTreeView.Font, brush2, e.Bounds.Location);
+                e.Graphics.FillRectangle(selectedBackBrush, e.Bounds);
+                e.Graphics.DrawString(e.Node.Text, portSlaveTreeView.Font, selectedTextBrush, e.Bounds.Location);
             }
             else
             {
@@ -300,8 +300,8 @@ namespace ScriptEditor
         {
             if ((e.State & TreeNodeStates.Selected) != 0)
             {
-                e.Graphics.FillRectangle(brush3, e.Bounds);
-                e.Graphics.DrawString(e.Node.Text, varNameTreeView.Font, brush2, e.Bounds.Location);
+                e.Graphics.FillRectangle(selectedBackBrush, e.Bounds);
+                e.Graphics.DrawString(e.Node.Text, varNameTreeView.Font, selectedTextBrush, e.Bounds.Location);
             }
             else
             {
@@ -317,8 +317,8 @@ namespace ScriptEditor
             }
             if (disposing)
             {
-                brush2.Dispose();
-                brush3.Dispose();
+                selectedTextBrush.Dispose();
+                selectedBackBrush.Dispose();
             }
             base.Dispose(disposing);
         }
