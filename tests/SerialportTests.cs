@@ -130,7 +130,7 @@ namespace Suite.Tests
         }
 
         [Fact]
-        public void FlashTakesTheHexDigitFAndRefusesPastedNonHex()
+        public void FlashTakesTheHexDigitFAndRefusesPastedNonHexOrNonNumeric()
         {
             Open(4, 1);
             var flash = Assert.IsType<Flash>(Page);
@@ -144,8 +144,20 @@ namespace Suite.Tests
             data.Text = "ff";
             Assert.Equal("EE 87 00 00 00 00 FF FF FC FF FF", In<TextBox>(flash, "WriteFlashInstructionTextBox").Text.Trim());
 
+            // A paste goes past the address key filters: no frame is built from it, in either base.
+            In<TextBox>(flash, "StartTextBox").Text = "12 ZZ";
+            Assert.Equal("", In<TextBox>(flash, "ReadFlashTextBox").Text);
+            var shown = UiHelper.AnswerDialogs(() => Click(In<FormsButton>(flash, "ReadFlashInstructionButton")));
+            Assert.Contains("指令格式错误", Assert.Single(shown));
+            In<RadioButton>(flash, "DecimalRadioButton").Checked = true;
+            var address = In<TextBox>(flash, "StartAddressTextBox");
+            address.Text = "ZZ 12";
+            Assert.Equal("", In<TextBox>(flash, "WriteFlashInstructionTextBox").Text);
+            address.Text = "12";
+            Assert.Equal("EE 87 00 00 00 0C FF FF FC FF FF", In<TextBox>(flash, "WriteFlashInstructionTextBox").Text.Trim());
+
             data.Text = "31 zz";
-            var shown = UiHelper.AnswerDialogs(() => Click(In<FormsButton>(flash, "WriteFlashInstructionButton")));
+            shown = UiHelper.AnswerDialogs(() => Click(In<FormsButton>(flash, "WriteFlashInstructionButton")));
             Assert.Contains("指令格式错误", Assert.Single(shown));
             Thread.Sleep(200);
             Assert.Equal("", panel.Frames);

@@ -63,10 +63,10 @@ namespace serialport
             LengthTextBox.KeyPress += LengthTextBox_KeyPress;
 
             //TextChanged事件
-            StartAddressTextBox.TextChanged += WriteFlash;
-            BytesCountTextBox.TextChanged += WriteFlash;
-            StartTextBox.TextChanged += ReadFlash;
-            LengthTextBox.TextChanged += ReadFlash;
+            StartAddressTextBox.TextChanged += WriteFlash_TextChanged;
+            BytesCountTextBox.TextChanged += WriteFlash_TextChanged;
+            StartTextBox.TextChanged += ReadFlash_TextChanged;
+            LengthTextBox.TextChanged += ReadFlash_TextChanged;
         }
         /* RadioButton */
         private void RadioButton_CheckedChanged(object sender, EventArgs e)  //进制设置
@@ -251,8 +251,14 @@ namespace serialport
         private void WriteDataTextBox_TextChanged(object sender, EventArgs e)
         {
             Input(sender, e);
-            // Input runs first so WriteFlash splits single-space separated pairs. Pasted text may
-            // hold non-hex characters: no command is shown for it.
+            // Input runs first so WriteFlash splits single-space separated pairs.
+            WriteFlash_TextChanged(sender, e);
+        }
+
+        private void WriteFlash_TextChanged(object sender, EventArgs e)
+        {
+            // Pasted data or address text may hold characters the key filters stop: no command is
+            // shown for it.
             try
             {
                 WriteFlash(sender, e);
@@ -318,6 +324,18 @@ namespace serialport
             ReadFlashTextBox.Clear();        //清空上一次数据
             ReadFlashTextBox.Text = mInstruction.showTextBoxStr();   //显示
         }
+        private void ReadFlash_TextChanged(object sender, EventArgs e)
+        {
+            // Pasted address text may hold characters the key filter stops: no command is shown for it.
+            try
+            {
+                ReadFlash(sender, e);
+            }
+            catch (FormatException)
+            {
+                ReadFlashTextBox.Clear();
+            }
+        }
         #region 读Flash长度
         private void LengthTextBox_KeyPress(object sender, KeyPressEventArgs e) //读数据只能输入数字
         {
@@ -347,7 +365,15 @@ namespace serialport
         private void ReadFlashInstructionButton_Click(object sender, EventArgs e)
         {
             // Rebuilt before sending because mInstruction may still hold the write command.
-            ReadFlash(sender, e);
+            try
+            {
+                ReadFlash(sender, e);
+            }
+            catch (FormatException ex)
+            {
+                MessageBox.Show("指令格式错误：" + ex.Message, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             SerialCommand.SendByteData(mInstruction);
         }
 
