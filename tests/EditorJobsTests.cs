@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Extension;
 using ScriptEditor;
 using Xunit;
@@ -85,6 +86,25 @@ namespace Suite.Tests
             Assert.Equal(2, slaveCopy.SlaveID);
             Assert.Equal(Dump(slave.Nodes), Dump(slaveCopy.Nodes));
             Assert.Equal(2, Tree.nodeHost.var_data_dic[2][2]["Speed"].GetSubItemCount());
+
+            // The pasted variables and sub-variables are the new slave's own: renamed, readdressed
+            // and added to, they are all saved, and the original slave keeps its variables.
+            string original = Dump(slave.Nodes);
+            Tree.SelectedNode = slaveCopy.Nodes[0];
+            Set("VariableName", "Rate");
+            Set("VariableAddress", (ushort)30);
+            Do(slaveCopy.Nodes[0], () => Tree.AddNode(true));
+            Assert.Equal(3, Tree.nodeHost.var_data_dic[2][2]["Rate"].GetSubItemCount());
+            Do(slaveCopy, () => Tree.AddNode());
+            string xml = Path.Combine(dir, "project.xml");
+            Tree.SaveToXmlFile(xml);
+            var saved = XDocument.Load(xml).Descendants("protocolWidget").Single(p => (string)p.Attribute("PortID") == "2")
+                .Elements("slaveWidget").ToDictionary(s => (string)s.Attribute("slaveID"), s => s.Elements("VariableWidget").Select(w => ((string)w.Attribute("VariableName"), (string)w.Attribute("VariableAddress"))).ToList());
+            Assert.Equal(3, saved["2"].Select(w => w.Item1).Distinct().Count());
+            Assert.Equal(3, saved["2"].Select(w => w.Item2).Distinct().Count());
+            Assert.Contains(("Rate", "30"), saved["2"]);
+            Assert.Equal(original, Dump(slave.Nodes));
+            Assert.Equal(slave.Nodes.Cast<VariableNode>().Select(n => (n.VarName, n.varBase.VariableAddress.ToString())).OrderBy(w => w), saved["1"].OrderBy(w => w));
 
             var step = Do(Tree.lpTopNode, () => Tree.AddNode());
             Set("UsageType", FunctionType.SetVariable);

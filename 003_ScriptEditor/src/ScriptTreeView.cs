@@ -1608,26 +1608,26 @@ namespace ScriptEditor
             {
                 newSlaveNode.Collapse();
                 // The dictionary data is cloned under the new slave ID first. The tree children
-                // are then rebuilt from copies so the two slaves share no data.
-                nodeHost.GetVarsClone((sn.Parent as PortNode).PortID, sn.SlaveID, newSlaveNode.SlaveID);
+                // are then built over the clones and registered with the new slave, so the two
+                // slaves share no data and what the grid edits is what Save writes.
+                ushort portId = (sn.Parent as PortNode).PortID;
+                nodeHost.GetVarsClone(portId, sn.SlaveID, newSlaveNode.SlaveID);
                 for (int i = 0; i < childCnt; i++)
                 {
                     if (sn.Nodes[i] is VariableNode vn)
                     {
-                        var varData = new VariableData();
-                        varData.CopyFrom(vn.varBase);
+                        var varData = nodeHost.var_data_dic[portId][newSlaveNode.SlaveID][vn.VarName];
                         VariableNode varNode = new VariableNode(ref varData);
                         for (int j = 0; j < vn.Nodes.Count; j++)
                         {
-                            if (vn.Nodes[j] is SubVariableNode svn)
+                            if (vn.Nodes[j] is SubVariableNode svn && varData.ContainsSubData(svn.VarName, out SubVariableData subvarData))
                             {
-                                var subvarData = new SubVariableData();
-                                subvarData.CopyFrom(svn.subVarBase);
-                                varNode.Nodes.Add(new SubVariableNode(ref subvarData));
+                                var subVarNode = new SubVariableNode(ref subvarData);
+                                varNode.TryAddSubNodeData(ref subVarNode);
                             }
                         }
 
-                        newSlaveNode.Nodes.Add(varNode);
+                        newSlaveNode.AddNode(ref varNode);
                     }
                 }
 
