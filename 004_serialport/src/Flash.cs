@@ -324,6 +324,7 @@ namespace serialport
             ReadFlashTextBox.Clear();        //清空上一次数据
             ReadFlashTextBox.Text = mInstruction.showTextBoxStr();   //显示
         }
+
         private void ReadFlash_TextChanged(object sender, EventArgs e)
         {
             // Pasted address text may hold characters the key filter stops: no command is shown for it.
